@@ -1,0 +1,33 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Gives any collider tagged "AI" a timed boost by setting its parent's InputManager boost flag for
+/// duration seconds.
+/// </summary>
+public class BoosterZone : MonoBehaviour
+{
+    public GameObject AICar;
+
+    public float duration = 7f;
+
+    void Start()
+    {
+        AICar = GameObject.FindGameObjectWithTag("AI");
+    }
+
+    private void OnTriggerEnter(Collider other) {
+        if (other.tag == "AI") {
+            // The tagged collider is a child, so the InputManager is looked up on its parent
+            // transform.
+            StartCoroutine(Boosting(duration, other.transform.parent));
+        }
+    }
+
+    IEnumerator Boosting(float time, Transform collidedAI) {
+        collidedAI.GetComponent<InputManager>().boost = true;
+        yield return new WaitForSeconds(time);
+        collidedAI.GetComponent<InputManager>().boost = false;
+    }
+}

@@ -1,0 +1,33 @@
+using UnityEngine;
+
+public class CapsuleCollisionTest : MonoBehaviour
+{
+    private CapsuleCollider collider;
+    // Start is called before the first frame update
+    void Start()
+    {
+        collider = transform.GetComponent<CapsuleCollider>();
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        // The points are in world space near the origin, not relative to this object, and they lie
+        // along the z axis.
+        Vector3 point0 = new Vector3(0, 0, -collider.height/2);
+        Vector3 point1 = new Vector3(0, 0, collider.height/2);  
+
+        Collider[] colliders = Physics.OverlapCapsule(point0, point1, collider.radius, ~0, QueryTriggerInteraction.Ignore);
+        if (colliders.Length != 0)
+        {
+            foreach(Collider coller in colliders)
+            {
+                // Contacts with the race terrain are left out of the log.
+                if (coller.transform.root.name != "Race001Terrain")
+                {
+                    Debug.Log("We have collided with " + coller.transform.root.name);
+                }
+            }
+        }
+    }
+}

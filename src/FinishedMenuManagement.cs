@@ -1,0 +1,73 @@
+using UnityEngine.SceneManagement;
+using UnityEngine;
+
+public class FinishedMenuManagement : MonoBehaviour
+{
+    /// <summary>
+    /// Rebuilds GlobalVehicle's restart lists from this race, then reloads the active scene.
+    /// GlobalVehicle persists across loads, so the lists carry over.
+    /// </summary>
+    public void RestartLevel()
+    {
+        E7.Introloop.IntroloopPlayer.Instance.Pause();
+        GlobalVehicle gv = GlobalVehicle.Instance;
+        LapManagement lapInfo = GameObject.Find("LapManager").GetComponent<LapManagement>();
+
+        GameObject theCam = GameObject.Find("CarFollow");
+        FinishedCamera finCam = theCam.transform.GetComponent<FinishedCamera>();
+        finCam.enabled = false;
+        theCam.transform.SetParent(finCam.carParent.transform);
+        // Stripping "(Clone)" lets the instance name match the prefab name in globalVehicles.
+        string playerCheck = theCam.transform.parent.name.Replace("(Clone)", "");
+        Transform fresh = gv.globalVehicles.Find(delegate (GlobalVehicle.VehicleBank a) { return a.Vehicle.name == playerCheck; }).Vehicle.transform.Find("CarFollow");
+        theCam.transform.SetPositionAndRotation(fresh.position, fresh.rotation);
+        // The car the camera follows is turned back into a player-driven car: tagged Player,
+        // CarEngine removed, InputManager AI off.
+        theCam.transform.parent.tag = "Player";
+        Destroy(theCam.transform.parent.gameObject.GetComponent<CarEngine>());
+        theCam.transform.parent.gameObject.GetComponent<InputManager>().AI = false;
+
+        foreach (WayPointManager racer in lapInfo.finishedRacers)
+        {
+            string toCheck = racer.gameObject.name.Replace("(Clone)", "");
+            GameObject temp = gv.globalVehicles.Find(delegate (GlobalVehicle.VehicleBank a) { return a.Vehicle.name == toCheck; }).Vehicle;
+            // The racer's tag is copied onto the matching prefab from globalVehicles, so it spawns
+            // in the same role after the reload.
+            temp.tag = racer.gameObject.tag;
+            if (racer.gameObject.tag == "Player")
+            {
+                // From the finished racers, a player or AI is added only while its list is still
+                // empty. Every racer still in lapInfo.racers is added.
+                if (gv.restartVehiclesPlayer.Count == 0)
+                {
+                    gv.restartVehiclesPlayer.Add(temp);
+                }
+            }
+            else
+            {
+                if(gv.restartVehiclesAI.Count == 0)
+                {
+                    gv.restartVehiclesAI.Add(temp);
+                }
+            }
+        }
+        if (lapInfo.racers.Count > 0)
+        {
+            foreach (WayPointManager racer in lapInfo.racers)
+            {
+                string toCheck = racer.gameObject.name.Replace("(Clone)", "");
+                GameObject temp = gv.globalVehicles.Find(delegate (GlobalVehicle.VehicleBank a) { return a.Vehicle.name == toCheck; }).Vehicle;
+                temp.tag = racer.gameObject.tag;
+                if (racer.gameObject.tag == "Player")
+                {
+                    gv.restartVehiclesPlayer.Add(temp);
+                }
+                else
+                {
+                    gv.restartVehiclesAI.Add(temp);
+                }
+            }
+        }
+        SceneManager.LoadScene(SceneManager.GetActiveScene().buildIndex);
+    }
+}
