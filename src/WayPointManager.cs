@@ -428,8 +428,8 @@ public class WayPointManager : MonoBehaviour
             {
                 gateCrossLock = true;
                 Debug.Log("moving direction is " + direction + " and gatecrosslock is " + gateCrossLock);
-                // Forward crossings add one and backward crossings subtract one, and the same
-                // direction cannot count twice in a row; gateCross never goes below 0.
+                // Forward crossings add one and backward crossings subtract one, once per pass;
+                // gateCross never goes below 0.
                 if (direction > 0 && !gateChngPositive)
                 {
                     gateCross++;
@@ -456,6 +456,8 @@ public class WayPointManager : MonoBehaviour
         if (other.transform.root.tag == "Finish")
         {
             gateCrossLock = false;
+            gateChngPositive = false;
+            gateChngNegative = false;
         }
     }
 
