@@ -480,7 +480,7 @@ public class CarEngine : MonoBehaviour {
 					Debug.Log("Stuck timer is " + stuckDifferenceTimer);
 				} else {
 					stuckDifferenceTimer = 0f;
-					GetComponent<WayPointManager>().RecoverRacer(true);
+					StartCoroutine(GetComponent<WayPointManager>().RecoverRacer(true));
 				}
 			} else {
 				respawned = false;

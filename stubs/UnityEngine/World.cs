@@ -38,6 +38,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
+            foreach (GameObject go in objects.ToList()) DestroyObject(go);
             objects = new List<GameObject>();
             coroutines = new List<Coroutine>();
             invokes = new List<Invoke>();
