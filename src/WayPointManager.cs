@@ -303,13 +303,12 @@ public class WayPointManager : MonoBehaviour
                 GlobalVehicle gV = GlobalVehicle.Instance;
                 LapManagement lapM = GameObject.Find("LapManager").GetComponent<LapManagement>();
                 
-                // The first loop starts at 1 and skips the winner, but it uses
-                // finishedRacers.Count to index racers.
+                // The first loop starts at 1 and skips the winner.
                 if (lapM.finishedRacers.Count > 1)
                 {
                     for (int i = 1; i < lapM.finishedRacers.Count; ++i)
                     {
-                        GameObject checkUnlock = lapM.racers[i].transform.gameObject;
+                        GameObject checkUnlock = lapM.finishedRacers[i].transform.gameObject;
                         // Strips "(Clone)" so the name matches the prefab names in globalVehicles.
                         checkUnlock.name = checkUnlock.name.Replace("(Clone)", "");
                         GameObject checkCarUnlock = gV.globalVehicles.Find(a => a.Vehicle.name == checkUnlock.name).Vehicle;
