@@ -108,9 +108,9 @@ public class DamageFX : MonoBehaviour
                     StopParticleSystem(minDamage);
                     minDamageActive = false;
                 }
-                else
+                else if (armor.GetCurrentPoints() / armor.GetMaxPoints() * 100f > minDamageThreshold)
                 {
-                    // Every other case stops all effects and clears all three flags.
+                    // Above the light threshold every effect is stopped and all three flags cleared.
                     if (allDamages.Count > 0)
                     {
                         foreach (ParticleSystem effect in allDamages)

@@ -148,7 +148,7 @@ public class Turret : MonoBehaviour
             returnCourse.GetComponent<ReturnCourse>().addLock();
         }
 
-        if (Physics.Raycast(Barrels.TransformDirection(Vector3.forward), target.position, out RaycastHit raycastHit, range))
+        if (Physics.Raycast(Barrels.position, target.position - Barrels.position, out RaycastHit raycastHit, range))
         {
             returnPlayed = false;
             playedTimes++;
