@@ -223,7 +223,7 @@ public class GrapplerHook : AbilityGenerator {
                 Debug.Log("Adding force now");
                 // A VelocityChange of 100 along the forward axis is applied only when this car is
                 // under 20 units per second.
-                playerRidgBody.AddRelativeForce(this.transform.root.forward * 100f, ForceMode.VelocityChange);
+                playerRidgBody.AddForce(this.transform.root.forward * 100f, ForceMode.VelocityChange);
             }
         }
         // If the hit point is an opponent car
@@ -264,14 +264,14 @@ public class GrapplerHook : AbilityGenerator {
             if (playerRidgBody.velocity.magnitude < 20f)
             {
                 Debug.Log("Adding force now");
-                playerRidgBody.AddRelativeForce(this.transform.root.forward * 100f, ForceMode.VelocityChange);
+                playerRidgBody.AddForce(this.transform.root.forward * 100f, ForceMode.VelocityChange);
             }
 
             if(opponentRidgBody.velocity.magnitude > 0f)
             {    
                 // The opponent gets a pull toward the midpoint scaled by 0.5; a 10-unit gap adds 5
                 // units per second.
-                opponentRidgBody.AddRelativeForce((oppGrapplePoint.transform.position - opponentRidgBody.transform.position)*0.5f, ForceMode.VelocityChange);
+                opponentRidgBody.AddForce((oppGrapplePoint.transform.position - opponentRidgBody.transform.position)*0.5f, ForceMode.VelocityChange);
             }
                         
         }

@@ -238,6 +238,9 @@ public static class RaceScene
         GameObject ability = Make("Ability", car);
         controller.ability = ability;
         AbilityManager abilityManager = ability.AddComponent<AbilityManager>();
+        abilityManager.maximum = 100f;
+        abilityManager.consumption = 0.5f;
+        abilityManager.recovery = 0.25f;
         Host.SetField(armorManager, "ability", abilityManager);
         GameObject generatorObject = Make("Generator", ability);
         generatorObject.AddComponent<ParticleSystem>();

@@ -10,6 +10,7 @@ public static class Scenes
 {
     public static RaceScene.Track Track;
     public static RaceScene.Hud Hud;
+    public static GameObject Player;
 
     // A race scene as the game joins it: track, HUD, managers and the player's car halfway round.
     public static GameObject Race(Action more = null)
@@ -21,7 +22,7 @@ public static class Scenes
             Track = RaceScene.BuildTrack();
             Hud = RaceScene.BuildHud();
             RaceScene.BuildRaceManagers();
-            player = RaceScene.BuildCar("Player", "Player");
+            player = Player = RaceScene.BuildCar("Player", "Player");
             RaceScene.JoinCar(player, Track, 0.5f, 0.03f, 32f, Hud);
             more?.Invoke();
         });

@@ -1,0 +1,288 @@
+using System.Linq;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+// Jobs 15-21: ability energy, the ability generators, and the AI's ability behaviours.
+public class AbilityTests
+{
+    static GameObject player, rival;
+    static AbilityManager manager;
+
+    static void Build(System.Action more = null, float rivalProgress = 0.505f)
+    {
+        player = Scenes.Race(() =>
+        {
+            rival = Scenes.Car("Rival", "Untagged", rivalProgress);
+            more?.Invoke();
+        });
+        manager = player.GetComponentInChildren<AbilityManager>();
+        Host.Step(2);
+    }
+
+    // Puts a generator of its own under the car's ability in place of the one the car came with.
+    static T Generator<T>(GameObject car, Vector3 localPosition) where T : AbilityGenerator
+    {
+        Transform ability = car.GetComponent<CarController>().ability.transform;
+        ability.Find("Generator").gameObject.SetActive(false);
+        GameObject go = RaceScene.Make(typeof(T).Name, ability.gameObject);
+        go.transform.localPosition = localPosition;
+        return go.AddComponent<T>();
+    }
+
+    static float Armor(GameObject car) => car.GetComponentInChildren<ArmorManager>().GetCurrentPoints();
+
+    static void Hold(float seconds)
+    {
+        Host.Press(KeyCode.E);
+        Host.Run(seconds);
+        Host.Release(KeyCode.E);
+    }
+
+    [Fact]
+    public void AbilityEnergyDrainsWhileHeldBehindTheWrapperAndRefills()
+    {
+        Animator wrapper = null;
+        GameObject audio = null;
+        Build(() =>
+        {
+            manager = Scenes.Player.GetComponentInChildren<AbilityManager>();
+            wrapper = RaceScene.Make("Wrapper", Scenes.Player).AddComponent<Animator>();
+            wrapper.transitions.Add(new AnimatorTransition { parameter = "StartAction", state = "OpenBlastDoor", length = 0.5f });
+            wrapper.transitions.Add(new AnimatorTransition { parameter = "EndAction", state = "CloseBlastDoor", length = 1f });
+            manager.wrapperAnimation = wrapper;
+            audio = RaceScene.Make("Hum", manager.gameObject, "AbilityAudio");
+            audio.SetActive(false);
+        });
+        OffensiveAbilityGenerator generator = manager.GetComponentInChildren<OffensiveAbilityGenerator>();
+        Host.Press(KeyCode.E);
+        Host.Step(2);
+        Assert.True(wrapper.GetCurrentAnimatorStateInfo(0).IsName("OpenBlastDoor"));
+        Assert.Equal(manager.maximum, manager.currentAmount);
+        Host.Step(1);
+        Assert.True(generator.active);
+        Assert.True(audio.activeSelf);
+        Assert.Equal(manager.maximum - manager.consumption, manager.currentAmount);
+        Assert.Equal(manager.currentAmount, Scenes.Hud.energy.value);
+        manager.currentAmount = manager.consumption;
+        Host.Step(2);
+        Assert.Equal(0f, manager.currentAmount);
+        Assert.False(generator.active);
+        Assert.False(audio.activeSelf);
+
+        Host.Release(KeyCode.E);
+        Host.Step(2);
+        Assert.Equal(2 * manager.recovery, manager.currentAmount);
+        Assert.True(wrapper.GetCurrentAnimatorStateInfo(0).IsName("CloseBlastDoor"));
+        manager.currentAmount = manager.maximum - manager.recovery / 2f;
+        Host.Step(2);
+        Assert.Equal(manager.maximum, manager.currentAmount);
+    }
+
+    [Fact]
+    public void GeneratorLockKeepsTheWrapperOpen()
+    {
+        Animator wrapper = null;
+        Build(() =>
+        {
+            manager = Scenes.Player.GetComponentInChildren<AbilityManager>();
+            wrapper = RaceScene.Make("Wrapper", Scenes.Player).AddComponent<Animator>();
+            wrapper.transitions.Add(new AnimatorTransition { parameter = "StartAction", state = "OpenBlastDoor", length = 0.5f });
+            wrapper.transitions.Add(new AnimatorTransition { parameter = "EndAction", state = "CloseBlastDoor", length = 1f });
+            manager.wrapperAnimation = wrapper;
+        });
+        manager.GetComponentInChildren<OffensiveAbilityGenerator>().abilityLock = true;
+        Hold(0.1f);
+        Host.Step(5);
+        Assert.True(wrapper.GetCurrentAnimatorStateInfo(0).IsName("OpenBlastDoor"));
+    }
+
+    static ParticleSystem lightning;
+
+    static BoosterSap Sapper(GameObject car)
+    {
+        BoosterSap sap = Generator<BoosterSap>(car, new Vector3(0f, 1f, 0f));
+        sap.Generator = RaceScene.Make("Glow", sap.gameObject);
+        sap.Generator.AddComponent<MeshRenderer>().material = new Material("Glow");
+        sap.GeneratorOff = new Material("GeneratorOff");
+        sap.GeneratorOn = new Material("GeneratorOn");
+        sap.GeneratorSound = RaceScene.Sound(sap.gameObject, "Generator");
+        sap.GeneratorSound.loop = true;
+        sap.GeneratorSound.pitch = sap.floorGeneratorSound;
+        sap.lightningAudio = RaceScene.Make("LightningAudio", sap.gameObject);
+        RaceScene.Sound(sap.lightningAudio, "Lightning").loop = true;
+        sap.LightningEffect = RaceScene.Make("Lightning", sap.gameObject);
+        lightning = sap.LightningEffect.AddComponent<ParticleSystem>();
+        PillagerZapHit zap = sap.LightningEffect.AddComponent<PillagerZapHit>();
+        GameObject shock = RaceScene.Make("Sapper Shock");
+        shock.AddComponent<ParticleSystem>();
+        zap.SapShock = Host.Prefab(shock);
+        return sap;
+    }
+
+    [Fact]
+    public void BoosterSapRampsUpAndArcsAtTheNearestRivalInRange()
+    {
+        BoosterSap sap = null;
+        Build(() => sap = Sapper(Scenes.Player), 0.5f);
+        rival.transform.position = player.transform.position + player.transform.right * 4f;
+        Host.Press(KeyCode.E);
+        Host.Step(2);
+        Assert.True(sap.active);
+        Assert.Equal(sap.GeneratorOn, sap.Generator.GetComponent<Renderer>().material);
+        Assert.True(sap.GeneratorOn.IsKeywordEnabled("_EMISSION"));
+        Assert.True(sap.GeneratorSound.isPlaying);
+        Assert.True(sap.GeneratorSound.pitch < 1f);
+        Assert.False(lightning.isPlaying);
+        Assert.True(Host.RunUntil(() => lightning.isPlaying, 0.6f));
+        Assert.True(sap.lightningAudio.GetComponent<AudioSource>().isPlaying);
+
+        rival.transform.position = player.transform.position + player.transform.right * 20f;
+        Host.Run(0.6f);
+        Assert.False(lightning.isPlaying);
+        Assert.False(sap.lightningAudio.GetComponent<AudioSource>().isPlaying);
+    }
+
+    [Fact]
+    public void SapHitsDrainTheRivalRepairTheOwnerAndMoveTheShock()
+    {
+        BoosterSap sap = null;
+        GameObject second = null;
+        Build(() =>
+        {
+            sap = Sapper(Scenes.Player);
+            second = Scenes.Car("Second", "Untagged", 0.45f);
+        });
+        player.transform.Find("Armor").GetComponent<PointReservoir>().points = 50f;
+        Host.ParticleHit(lightning, rival.transform.Find("Body").gameObject);
+        Assert.Equal(100f - sap.sapDamageRate, Armor(rival));
+        Assert.Equal(50f + sap.sapDamageRate, Armor(player));
+        Host.Step(1);
+        Assert.NotNull(rival.transform.Find("Sapper Shock(Clone)"));
+
+        Host.ParticleHit(lightning, second.transform.Find("Body").gameObject);
+        Host.Step(2);
+        Assert.Null(rival.transform.Find("Sapper Shock(Clone)"));
+        Host.Run(1.2f);
+        Assert.Null(second.transform.Find("Sapper Shock(Clone)"));
+    }
+
+    static EMPEmitter Emp(GameObject car)
+    {
+        EMPEmitter emp = Generator<EMPEmitter>(car, new Vector3(0f, 1f, 0f));
+        emp.EMPEmitterSystem = emp.gameObject.AddComponent<ParticleSystem>();
+        emp.EMPInside = RaceScene.Make("Core", emp.gameObject);
+        emp.EMPInside.AddComponent<MeshRenderer>();
+        emp.EMPActive = new Material("EMPOn");
+        emp.EMPInactive = new Material("EMPOff");
+        GameObject shock = RaceScene.Make("EMP Shock");
+        shock.AddComponent<ParticleSystem>();
+        emp.EMPShock = Host.Prefab(shock);
+        emp.frontSideStiffness = 0.1f;
+        emp.rearSideStiffness = 0.2f;
+        emp.damageParticle = 0.5f;
+        return emp;
+    }
+
+    [Fact]
+    public void EmpHitsDamageAndLoosenTheRivalsWheelsUntilContactEnds()
+    {
+        EMPEmitter emp = null;
+        Build(() => emp = Emp(Scenes.Player));
+        Host.Press(KeyCode.E);
+        Host.Step(2);
+        Assert.True(emp.EMPEmitterSystem.isPlaying);
+        Assert.Equal(emp.EMPActive, emp.EMPInside.GetComponent<Renderer>().material);
+
+        CarController wheels = rival.GetComponent<CarController>();
+        Host.ParticleHit(emp.EMPEmitterSystem, rival.transform.Find("Body").gameObject, 4);
+        Assert.Equal(100f - 4 * emp.damageParticle, Armor(rival), 3);
+        Host.Run(1f);
+        Assert.All(wheels.throttleWheels, w => Assert.True(w.customCurve));
+        Assert.Equal(0.1f, wheels.throttleWheels[0].throttleWheel.sidewaysFriction.stiffness);
+        Assert.Equal(0.2f, wheels.throttleWheels[3].throttleWheel.sidewaysFriction.stiffness);
+        Host.ParticleHit(emp.EMPEmitterSystem, rival.transform.Find("Body").gameObject);
+        Host.Run(2f);
+        Assert.All(wheels.throttleWheels, w => Assert.True(w.customCurve));
+        Assert.Single(rival.GetComponentsInChildren<Transform>(), t => t.name == "EMP Shock(Clone)");
+        Host.Run(1f);
+        Assert.All(wheels.throttleWheels, w => Assert.False(w.customCurve));
+        Assert.DoesNotContain(rival.GetComponentsInChildren<Transform>(), t => t.name == "EMP Shock(Clone)");
+        Assert.NotEqual(0.1f, wheels.throttleWheels[0].throttleWheel.sidewaysFriction.stiffness);
+    }
+
+    [Fact]
+    public void OffensiveParticlesDamageOtherCarsWithAnImpactOnThem()
+    {
+        Build();
+        OffensiveAbilityGenerator generator = manager.GetComponentInChildren<OffensiveAbilityGenerator>();
+        Host.Press(KeyCode.E);
+        Host.Step(2);
+        Assert.True(generator.GetComponent<ParticleSystem>().isPlaying);
+        Host.ParticleHit(generator.GetComponent<ParticleSystem>(), rival, 2);
+        Assert.Equal(100f - 2 * generator.damage, Armor(rival));
+        Assert.Equal(2, rival.GetComponentsInChildren<Transform>().Count(t => t.name == "AbilityImpact(Clone)"));
+        Assert.Equal(generator.damageInflicted.clip, Host.ClipsPlayedAtPoint.Last());
+        Host.ParticleHit(generator.GetComponent<ParticleSystem>(), player);
+        Assert.Equal(100f, Armor(player));
+        Host.Release(KeyCode.E);
+        Host.Step(2);
+        Assert.False(generator.GetComponent<ParticleSystem>().isPlaying);
+    }
+
+    static GrapplerHook Hook(GameObject car)
+    {
+        GrapplerHook hook = Generator<GrapplerHook>(car, new Vector3(0f, 1f, 2.5f));
+        hook.gameObject.AddComponent<LineRenderer>().positionCount = 3;
+        hook.grapplerHit = RaceScene.Sound(hook.gameObject, "Clank");
+        GameObject point = RaceScene.Make("GrapplePoint");
+        point.AddComponent<ConfigurableJoint>();
+        hook.grappleTarget = Host.Prefab(point);
+        hook.speed = 0.5f;
+        return hook;
+    }
+
+    [Fact]
+    public void GrapplerAnchorsToSceneryPullsAndRetracts()
+    {
+        GrapplerHook hook = null;
+        Build(() => hook = Hook(Scenes.Player), 0.45f);
+        GameObject pillar = RaceScene.Make("Pillar");
+        pillar.transform.SetPositionAndRotation(player.transform.position + player.transform.forward * 12f, player.transform.rotation);
+        pillar.AddComponent<BoxCollider>().size = new Vector3(2f, 4f, 2f);
+        LineRenderer line = hook.GetComponent<LineRenderer>();
+        Host.Press(KeyCode.E);
+        Host.Step(4);
+        Assert.True(line.enabled);
+        Assert.Equal(0.5f * 4, line.GetPosition(2).z, 3);
+        Assert.True(Host.RunUntil(() => hook.grappleActive, 2f));
+        Assert.False(hook.grappledOpponent);
+        ConfigurableJoint joint = Object.FindObjectsOfType<ConfigurableJoint>().Single();
+        Assert.Equal(player.GetComponent<Rigidbody>(), joint.connectedBody);
+        Assert.True(hook.grapplerHit.isPlaying);
+        Assert.True(player.GetComponent<Rigidbody>().velocity.magnitude > 20f);
+
+        Host.Release(KeyCode.E);
+        Host.Step(2);
+        Assert.Empty(Object.FindObjectsOfType<ConfigurableJoint>());
+        Assert.True(Host.RunUntil(() => !line.enabled, 3f));
+        Assert.Equal(Vector3.zero, line.GetPosition(2));
+    }
+
+    [Fact]
+    public void GrapplerLinksARivalCarAndPullsItIn()
+    {
+        GrapplerHook hook = null;
+        Build(() => hook = Hook(Scenes.Player), 0.45f);
+        rival.transform.SetPositionAndRotation(player.transform.position + player.transform.forward * 10f, player.transform.rotation);
+        rival.GetComponent<Rigidbody>().velocity = rival.transform.forward * 3f;
+        Host.Press(KeyCode.E);
+        Assert.True(Host.RunUntil(() => hook.grappleActive, 2f));
+        Assert.True(hook.grappledOpponent);
+        ConfigurableJoint[] joints = Object.FindObjectsOfType<ConfigurableJoint>();
+        Assert.Equal(2, joints.Length);
+        Assert.Contains(joints, j => j.connectedBody == rival.GetComponent<Rigidbody>() && j.transform.parent == player.transform);
+        Assert.Contains(joints, j => j.connectedBody == player.GetComponent<Rigidbody>() && j.transform.parent == rival.transform);
+        Assert.True(Vector3.Dot(rival.GetComponent<Rigidbody>().velocity, player.transform.forward) < 0f);
+    }
+}
