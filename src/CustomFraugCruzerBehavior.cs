@@ -11,6 +11,7 @@ public class CustomFraugCruzerBehavior : AIAbilityBehavior
 
     protected override void Start()
     {
+        base.Start();
         im = GetComponentInParent<InputManager>();
         armor = transform.root.GetComponentInChildren<ArmorManager>();
         // Boosting is allowed only while armor stays above 30% of its maximum; with 200 max points

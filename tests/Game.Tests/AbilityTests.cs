@@ -9,11 +9,11 @@ public class AbilityTests
     static GameObject player, rival;
     static AbilityManager manager;
 
-    static void Build(System.Action more = null, float rivalProgress = 0.505f)
+    static void Build(System.Action more = null, float rivalProgress = 0.505f, string rivalTag = "Untagged")
     {
         player = Scenes.Race(() =>
         {
-            rival = Scenes.Car("Rival", "Untagged", rivalProgress);
+            rival = Scenes.Car("Rival", rivalTag, rivalProgress);
             more?.Invoke();
         });
         manager = player.GetComponentInChildren<AbilityManager>();
@@ -284,5 +284,172 @@ public class AbilityTests
         Assert.Contains(joints, j => j.connectedBody == rival.GetComponent<Rigidbody>() && j.transform.parent == player.transform);
         Assert.Contains(joints, j => j.connectedBody == player.GetComponent<Rigidbody>() && j.transform.parent == rival.transform);
         Assert.True(Vector3.Dot(rival.GetComponent<Rigidbody>().velocity, player.transform.forward) < 0f);
+    }
+
+    // A cannon with lights, two side beams each with a wider second beam, and the main beam.
+    static MegaLazor Cannon(GameObject car)
+    {
+        MegaLazor cannon = Generator<MegaLazor>(car, new Vector3(0f, 1f, 2.5f));
+        GameObject go = cannon.gameObject;
+        cannon.cannonEnd = RaceScene.Make("CannonEnd", go);
+        RaceScene.Make("Glow", cannon.cannonEnd).AddComponent<Light>().intensity = 0f;
+        cannon.linePointsContainer = RaceScene.Make("LinePoints", go);
+        RaceScene.Make("Point", cannon.linePointsContainer);
+        cannon.exitPoint = RaceScene.Make("Exit", go).transform;
+        cannon.endContainerPoint = RaceScene.Make("EndContainer", go).transform;
+        cannon.endContainerPoint.localPosition = new Vector3(0f, 0f, 3f);
+        LineRenderer Beam(string name, GameObject parent, float x)
+        {
+            GameObject beam = RaceScene.Make(name, parent);
+            beam.transform.localPosition = new Vector3(x, 0f, 0f);
+            LineRenderer line = beam.AddComponent<LineRenderer>();
+            line.positionCount = 3;
+            return line;
+        }
+        cannon.MainLazor = Beam("MainBeam", go, 0f);
+        cannon.MainLazor.gameObject.SetActive(false);
+        cannon.SideLazors = new[] { Beam("SideL", go, -1.5f), Beam("SideR", go, 1.5f) };
+        foreach (LineRenderer side in cannon.SideLazors)
+        {
+            Beam("Second", side.gameObject, 0f).startWidth = 6f;
+            side.gameObject.SetActive(false);
+        }
+        cannon.MegaLazerSound = RaceScene.Make("MegaSound", go);
+        RaceScene.Sound(cannon.MegaLazerSound, "Mega", true);
+        cannon.MegaLazerSound.SetActive(false);
+        cannon.SmallLazerSound = RaceScene.Make("SmallSound", go);
+        RaceScene.Sound(cannon.SmallLazerSound, "Small", true);
+        cannon.SmallLazerSound.SetActive(false);
+
+        GameObject branch = RaceScene.Make("LazerBranch");
+        branch.AddComponent<LineRenderer>().positionCount = 3;
+        branch.AddComponent<ZaldezoLazerBranch>().sound = RaceScene.Make("Sound", branch);
+        cannon.lazerBranch = Host.Prefab(branch);
+        return cannon;
+    }
+
+    static void Ahead(GameObject car, float forward, float right) =>
+        car.transform.SetPositionAndRotation(player.transform.position + player.transform.forward * forward + player.transform.right * right, player.transform.rotation);
+
+    [Fact]
+    public void ShortChargeFiresSideBeamsThatDamageAndBranchToCarsBeside()
+    {
+        MegaLazor cannon = null;
+        GameObject beside = null;
+        Build(() =>
+        {
+            cannon = Cannon(Scenes.Player);
+            beside = Scenes.Car("Beside", "Untagged", 0.45f);
+        }, 0.45f);
+        Ahead(rival, 15f, -1.5f);
+        Ahead(beside, 15f, -4.5f);
+        Host.Press(KeyCode.E);
+        Host.Run(1f);
+        Assert.True(cannon.SideLazors.All(o => o.gameObject.activeSelf));
+        Assert.False(cannon.MainLazor.gameObject.activeSelf);
+        Assert.True(cannon.cannonEnd.GetComponentInChildren<Light>().intensity > 4f);
+        Host.Release(KeyCode.E);
+        Host.Step(3);
+        Assert.True(cannon.SmallLazerSound.activeSelf);
+        Assert.True(cannon.SideLazors[0].GetPosition(2).z > 20f);
+        Assert.True(Armor(rival) <= 100f - 2 * cannon.smallLazorDamage);
+        ZaldezoLazerBranch branch = Object.FindObjectsOfType<ZaldezoLazerBranch>().Single();
+        Assert.Equal(beside, branch.target);
+        Host.Step(2);
+        Assert.True(Armor(beside) < 100f);
+
+        Host.Run(5f);
+        Assert.False(branch.active);
+        Assert.True(Host.RunUntil(() => !cannon.abilityLock, 3f));
+        Assert.Empty(Object.FindObjectsOfType<ZaldezoLazerBranch>());
+        Assert.False(cannon.SideLazors.Any(o => o.gameObject.activeSelf));
+    }
+
+    [Fact]
+    public void LongChargeFiresTheMainBeamForFiveSeconds()
+    {
+        MegaLazor cannon = null;
+        Build(() => cannon = Cannon(Scenes.Player), 0.45f);
+        Ahead(rival, 25f, 0f);
+        Host.Press(KeyCode.E);
+        Host.Run(3.5f);
+        Assert.True(cannon.MainLazor.gameObject.activeSelf);
+        Assert.False(cannon.SideLazors.Any(o => o.gameObject.activeSelf));
+        Host.Release(KeyCode.E);
+        Host.Step(3);
+        Assert.True(cannon.MegaLazerSound.activeSelf);
+        Assert.True(cannon.MainLazor.GetPosition(2).z > 30f);
+        Assert.Equal(0f, Armor(rival));
+        Host.Run(4.8f);
+        Assert.True(cannon.MainLazor.gameObject.activeSelf);
+        Assert.True(Host.RunUntil(() => !cannon.MainLazor.gameObject.activeSelf, 1f));
+        Assert.True(Host.RunUntil(() => !cannon.abilityLock, 2f));
+    }
+
+    [Fact]
+    public void AiBehaviourSwitchesTheAbilityByTypeAndRange()
+    {
+        GameObject ai = null;
+        Build(() =>
+        {
+            ai = Scenes.Car("Raider", "Untagged", 0.45f);
+            ai.GetComponent<InputManager>().AI = true;
+            ai.AddComponent<AIAbilityBehavior>();
+        }, 0.45f);
+        AIAbilityBehavior behavior = ai.GetComponent<AIAbilityBehavior>();
+        InputManager im = ai.GetComponent<InputManager>();
+        void Check(AbilityType type, float forward, float right, bool on)
+        {
+            behavior.type = type;
+            behavior.target = rival.transform;
+            rival.transform.SetPositionAndRotation(ai.transform.position + ai.transform.forward * forward + ai.transform.right * right, ai.transform.rotation);
+            ai.GetComponent<Rigidbody>().velocity = ai.transform.forward * 12f;
+            Host.Step(2);
+            Assert.Equal(on, im.ability);
+        }
+        Check(AbilityType.AOE, 15f, 0f, true);
+        Check(AbilityType.Melee, 25f, 0f, false);
+        Check(AbilityType.Ranged, 30f, -3f, true);
+        Assert.Equal(-1f, behavior.steer);
+        Check(AbilityType.Ranged, 5f, 0f, false);
+        Check(AbilityType.Leading, -20f, 2f, true);
+        Check(AbilityType.Leading, 20f, 2f, false);
+        Check(AbilityType.Passive, 200f, 0f, true);
+
+        rival.GetComponent<CarController>().acceleration = 2f;
+        rival.GetComponent<Rigidbody>().velocity = rival.transform.forward * 30f;
+        Check(AbilityType.AOE, 40f, 0f, false);
+        Assert.True(behavior.boost);
+        Assert.Equal(1f, behavior.throttle);
+
+        behavior.target = null;
+        Host.Step(1);
+        Assert.False(im.ability);
+    }
+
+    [Fact]
+    public void FraugCruzerGrapplesATargetAheadThenDrivesAndBoosts()
+    {
+        GameObject ai = null;
+        GrapplerHook hook = null;
+        Build(() =>
+        {
+            Object.FindObjectsOfType<GlobalVehicle>()[0].currentDifficulty = DifficultyMode.Aggressive;
+            ai = Scenes.Car("Fraug", "Untagged", 0.45f);
+            ai.tag = "AI";
+            ai.GetComponent<InputManager>().AI = true;
+            CustomFraugCruzerBehavior fraug = ai.AddComponent<CustomFraugCruzerBehavior>();
+            hook = fraug.hookScript = Hook(ai);
+            ai.GetComponent<VehicleAIAttributes>().abilityType = AbilityType.Custom;
+            ai.GetComponent<VehicleAIAttributes>().customBehavior = fraug;
+            CarEngine engine = ai.AddComponent<CarEngine>();
+            engine.controlContext = ai.GetComponent<CarController>();
+            engine.enabled = false;
+            RaceScene.JoinCar(ai, Scenes.Track, 0.45f, 0.03f, 32f);
+        }, 0.49f, "AI");
+        player.transform.position = new Vector3(0f, 0f, 400f);
+        Assert.True(Host.RunUntil(() => hook.grappledOpponent, 10f));
+        Assert.True(Host.RunUntil(() => ai.GetComponent<InputManager>().boost, 1f));
+        Assert.Equal(1f, ai.GetComponent<InputManager>().throttle);
     }
 }
