@@ -13,10 +13,10 @@ public static class Scenes
     public static GameObject Player;
 
     // A race scene as the game joins it: track, HUD, managers and the player's car halfway round.
-    public static GameObject Race(Action more = null)
+    public static GameObject Race(Action more = null, bool reset = true)
     {
         GameObject player = null;
-        Host.Reset();
+        if (reset) Host.Reset();
         Host.Build(() =>
         {
             Track = RaceScene.BuildTrack();
