@@ -123,6 +123,9 @@ public class VehicleControl : MonoBehaviour
         // revRate is the engine pitch follow rate, and it grows with torque. For example 2500
         // gives 2.5.
         revRate = maxTorque / 1000;
+        // Each gear starts at an even share of topSpeed (mph), the thresholds GearShifting reads.
+        privateGearRatio = new float[Gears];
+        for (int i = 0; i < Gears; i++) privateGearRatio[i] = topSpeed * i / Gears;
 
         // Everything later indexes wheels and m_wheelDatas, so the component disables itself
         // before anything can be set up without them.
@@ -343,6 +346,8 @@ public class VehicleControl : MonoBehaviour
         // topReverseSpeed and every speed threshold in this class are in mph. For example 20 m/s
         // reads as about 44.7.
         m_currentSpeed = GetComponent<Rigidbody>().velocity.magnitude * 2.2369363f;
+        // The engine turns from idle up to MaxRPM as the speed reaches the top of the current gear.
+        m_engineRPM = Mathf.Max(EngineOptions.IdleRPM, EngineOptions.MaxRPM * m_currentSpeed / (m_currentGear < Gears - 1 ? privateGearRatio[m_currentGear + 1] : topSpeed));
 
         // Reversing is decided from throttle and wheels[0] only. At zero or negative throttle and
         // under 20 rpm on that wheel, the car counts as reversing, so negative throttle acts as a
@@ -356,6 +361,8 @@ public class VehicleControl : MonoBehaviour
             reversing = false;
         }
 
+        AddDownForce(); Spinouts(); DriftAssist();
+        AllignWheels(); HandleAudio(); BrakeLights();
     }
 
     public void TractionControl()
@@ -705,6 +712,7 @@ public class VehicleControl : MonoBehaviour
 
             Braking(EBrake);
             Boosting(Boost);
+            GearShifting(ShiftUp, ShiftDown);
         }
         else
         {

@@ -1,0 +1,182 @@
+using System.Linq;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+// Jobs 29-31: VehicleControl driven by its keyboard input, its damage controller, and the capsule
+// check.
+public class VehicleControlTests
+{
+    static GameObject car;
+    static VehicleControl control;
+    static Light brakeLight;
+    static Mesh shell;
+
+    // A buggy: front wheels steer, rear wheels drive and take the handbrake, all four brake.
+    static void Build(System.Action more = null)
+    {
+        Host.Reset();
+        Host.Build(() =>
+        {
+            RaceScene.BuildTrack();
+            car = RaceScene.Make("Buggy");
+            car.transform.position = new Vector3(0f, 0f, 150f);
+            Rigidbody rb = car.AddComponent<Rigidbody>();
+            rb.mass = 1000f;
+            control = car.AddComponent<VehicleControl>();
+            control.wheels = new[] { "FL", "FR", "BL", "BR" }.Select(name =>
+            {
+                GameObject wheel = RaceScene.Make(name, car);
+                wheel.transform.localPosition = new Vector3(name.EndsWith("L") ? -0.9f : 0.9f, 0.45f, name.StartsWith("F") ? 1.4f : -1.4f);
+                WheelCollider collider = wheel.AddComponent<WheelCollider>();
+                collider.radius = 0.4f;
+                bool front = name.StartsWith("F");
+                return new CarWheel { collider = collider, tireObj = RaceScene.Make(name + "Tire", car).transform, steerable = front, motor = !front, brake = true, Ebrake = !front };
+            }).ToArray();
+            control.EngineOptions.EngineClip = RaceScene.Clip("Engine");
+            control.EngineOptions.gearShiftClip = RaceScene.Clip("Shift");
+            control.EngineOptions.exhaustFlames = new[] { RaceScene.Make("Exhaust", car).AddComponent<ParticleSystem>() };
+            control.EngineOptions.brakeMat = new Material("BrakeLight");
+            brakeLight = RaceScene.Make("BrakeLight", car).AddComponent<Light>();
+            brakeLight.intensity = 0f;
+            control.EngineOptions.BrakeLights = new[] { brakeLight };
+            control.BoostControl.boostClip = RaceScene.Clip("Nitro");
+            control.BoostControl.boostFlames = new[] { RaceScene.Make("NitroFlame", car).AddComponent<ParticleSystem>() };
+            car.AddComponent<VehicleControlInput>();
+            more?.Invoke();
+        });
+        Host.Step(2);
+    }
+
+    static float Motor(int wheel) => control.wheels[wheel].collider.motorTorque;
+
+    [Fact]
+    public void KeyboardDrivesSteersBrakesBoostsAndFlipsTheCar()
+    {
+        Build();
+        Rigidbody rb = car.GetComponent<Rigidbody>();
+        Host.SetAxis("Vertical", 1f);
+        Host.SetAxis("Horizontal", 1f);
+        Host.Step(3);
+        Assert.Equal(control.maxTorque, Motor(2));
+        Assert.Equal(0f, Motor(0));
+        Assert.InRange(control.wheels[0].collider.steerAngle, control.maxSteer - 0.5f, control.maxSteer);
+        Assert.Equal(0f, control.wheels[2].collider.steerAngle);
+        Host.Run(1f);
+        Assert.True(rb.velocity.magnitude > 3f);
+        Assert.True(Vector3.Distance(control.wheels[2].collider.transform.position, control.wheels[2].tireObj.position) < 0.5f);
+        Assert.True(control.wheels[0].collider.steerAngle < control.maxSteer);
+        Assert.True(control.wheels[0].collider.steerAngle > control.lowestSteer);
+
+        rb.velocity = car.transform.forward * 80f;
+        Host.Step(1);
+        Assert.Equal(0f, Motor(2));
+
+        rb.velocity = car.transform.forward * 10f;
+        Host.SetAxis("Horizontal", 0f);
+        Host.Press(KeyCode.LeftControl);
+        Host.Step(5);
+        Assert.Equal(100f - 5 * 20f * Time.deltaTime, control.boostLeft, 2);
+        Assert.True(control.BoostControl.boostFlames[0].isPlaying);
+        Host.Release(KeyCode.LeftControl);
+
+        Host.SetButton("Jump", true);
+        Host.Step(2);
+        Assert.Equal(1.5f * control.maxBrakeTorque, control.wheels[3].collider.brakeTorque);
+        Assert.Equal(0.05f, control.wheels[3].collider.sidewaysFriction.stiffness, 3);
+        Assert.True(brakeLight.intensity > 0f);
+        Host.SetButton("Jump", false);
+
+        car.transform.rotation = Quaternion.Euler(0f, 90f, 170f);
+        Vector3 before = car.transform.position;
+        Host.Press(KeyCode.Tab);
+        Host.Step(1);
+        Assert.Equal(0f, car.transform.eulerAngles.z, 2);
+        Assert.Equal(before.y + 3f, car.transform.position.y, 2);
+    }
+
+    [Fact]
+    public void GearsShiftByKeyInManualAndBySpeedInAutoWithTheEngineSound()
+    {
+        Build(() => control.Transmission = VehicleControl.GearBox.Manual);
+        Host.Press(KeyCode.RightShift);
+        Host.Step(1);
+        Host.Release(KeyCode.RightShift);
+        Host.Run(0.2f);
+        Assert.Equal(1, control.m_currentGear);
+        Host.Press(KeyCode.LeftShift);
+        Host.Step(1);
+        Host.Release(KeyCode.LeftShift);
+        Host.Run(0.2f);
+        Assert.Equal(0, control.m_currentGear);
+
+        Build();
+        Rigidbody rb = car.GetComponent<Rigidbody>();
+        float idlePitch = control.transform.Find("engineSound").GetComponent<AudioSource>().pitch;
+        Host.SetAxis("Vertical", 1f);
+        rb.velocity = car.transform.forward * 15f;
+        Host.Run(0.5f);
+        Assert.True(control.m_currentGear >= 1);
+        Assert.True(control.m_engineRPM > control.EngineOptions.IdleRPM);
+        Assert.True(control.transform.Find("engineSound").GetComponent<AudioSource>().pitch > idlePitch);
+    }
+
+    [Fact]
+    public void HardHitDentsTheShellSmokesAndRepairPullsItBack()
+    {
+        GameObject wall = null;
+        Build(() =>
+        {
+            VehicleDamageController damage = car.AddComponent<VehicleDamageController>();
+            GameObject body = RaceScene.Make("Shell", car);
+            body.transform.localPosition = new Vector3(0f, 1f, 0f);
+            shell = new Mesh { vertices = new[] { new Vector3(0f, 0f, 2f), new Vector3(1f, 0f, -2f), new Vector3(-1f, 0f, -2f) } };
+            body.AddComponent<MeshFilter>().sharedMesh = shell;
+            body.AddComponent<BoxCollider>().size = new Vector3(2f, 1f, 4f);
+            damage.DeformMeshes = new[] { body.GetComponent<MeshFilter>() };
+            GameObject smoke = RaceScene.Make("EngineSmoke");
+            smoke.AddComponent<ParticleSystem>();
+            damage.engineSmoke = Host.Prefab(smoke);
+            wall = RaceScene.Make("Wall");
+            wall.AddComponent<BoxCollider>().size = new Vector3(6f, 4f, 1f);
+        });
+        MeshFilter filter = car.transform.Find("Shell").GetComponent<MeshFilter>();
+        Vector3 nose = filter.mesh.vertices[0];
+        wall.transform.position = car.transform.position + car.transform.forward * 3.2f + Vector3.up;
+        car.GetComponent<Rigidbody>().velocity = car.transform.forward * 14f;
+        Assert.True(Host.RunUntil(() => filter.mesh.vertices[0].z < nose.z - 0.1f, 1f));
+        Vector3 dented = filter.mesh.vertices[0];
+        Assert.Equal(filter.mesh.vertices[1], shell.vertices[1]);
+        ParticleSystem engineSmoke = car.GetComponentsInChildren<ParticleSystem>().Single(p => p.name == "EngineSmoke(Clone)");
+        Assert.True(engineSmoke.isPlaying);
+        Host.Run(7f);
+        Assert.False(engineSmoke.isPlaying);
+
+        Host.Press(KeyCode.Backspace);
+        Host.Run(1f);
+        Assert.True(filter.mesh.vertices[0].z > dented.z);
+    }
+
+    [Fact]
+    public void CapsuleCheckLogsWhatItOverlapsButTheRaceTerrain()
+    {
+        Host.Reset();
+        Host.Build(() =>
+        {
+            RaceScene.BuildTrack();
+            GameObject tester = RaceScene.Make("Tester");
+            tester.transform.position = new Vector3(50f, 0f, 50f);
+            CapsuleCollider capsule = tester.AddComponent<CapsuleCollider>();
+            capsule.height = 4f;
+            capsule.radius = 1f;
+            tester.AddComponent<CapsuleCollisionTest>();
+            GameObject crate = RaceScene.Make("Crate");
+            crate.AddComponent<BoxCollider>();
+            RaceScene.Make("Lid", crate).AddComponent<BoxCollider>().center = new Vector3(0f, 0f, 1.5f);
+            RaceScene.Make("Far").AddComponent<BoxCollider>().center = new Vector3(10f, 0f, 0f);
+        });
+        Host.Step(1);
+        Assert.Equal(2, Host.Log.Count(l => l == "We have collided with Crate"));
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Race001Terrain") || l.Contains("Far") || l.Contains("Tester"));
+    }
+}
