@@ -19,9 +19,8 @@ namespace UnityEngine
 
         public Material(string name) { this.name = name; }
 
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
+        public Color color { get { return colors.TryGetValue("_Color", out Color c) ? c : Color.white; } set { SetColor("_Color", value); } }
         public void SetColor(string property, Color value) => colors[property] = value;
-        public Color GetColor(string property) => colors.TryGetValue(property, out Color c) ? c : Color.white;
         public void SetFloat(string property, float value) => floats[property] = value;
         public float GetFloat(string property) => floats.TryGetValue(property, out float f) ? f : 0f;
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
@@ -204,7 +203,6 @@ namespace UnityEngine
         public Vector3 intersection;
         public Vector3 normal;
         public Vector3 velocity;
-        public Component colliderComponent;
     }
 
     public static class ParticlePhysicsExtensions

@@ -226,14 +226,11 @@ namespace UnityEngine
     {
         public Vector3 point;
         public Vector3 normal;
-        public Collider thisCollider;
-        public Collider otherCollider;
     }
 
     public class Collision
     {
         public Collider collider;
-        public Rigidbody rigidbody;
         public Transform transform;
         public GameObject gameObject;
         public ContactPoint[] contacts = new ContactPoint[0];
@@ -449,7 +446,7 @@ namespace UnityEngine
             Rigidbody ra = self.attachedRigidbody, rbB = other.attachedRigidbody;
             Vector3 va = ra != null ? ra.velocity : Vector3.zero, vb = rbB != null ? rbB.velocity : Vector3.zero;
             Transform t = rbB != null ? rbB.transform : other.transform;
-            Collision c = new Collision { collider = other, rigidbody = rbB, transform = t, gameObject = t.gameObject, relativeVelocity = va - vb };
+            Collision c = new Collision { collider = other, transform = t, gameObject = t.gameObject, relativeVelocity = va - vb };
             if (!withContact) return c;
 
             Bounds a = self.bounds, b = other.bounds;
@@ -461,7 +458,7 @@ namespace UnityEngine
             float ma = ra != null ? ra.mass : 0f, mb = rbB != null ? rbB.mass : 0f;
             float massShare = ma > 0f && mb > 0f ? ma * mb / (ma + mb) : Math.Max(ma, mb);
             c.impulse = normal * (Math.Abs(Vector3.Dot(va - vb, normal)) * massShare);
-            c.contacts = new[] { new ContactPoint { point = (lo + hi) * 0.5f, normal = normal, thisCollider = self, otherCollider = other } };
+            c.contacts = new[] { new ContactPoint { point = (lo + hi) * 0.5f, normal = normal } };
             return c;
         }
     }

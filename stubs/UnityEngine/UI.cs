@@ -48,20 +48,16 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        public float minValue;
         public float maxValue = 1f;
         float current;
         public float value
         {
             get { return current; }
-            set { current = Mathf.Clamp(value, minValue, maxValue); }
+            set { current = Mathf.Clamp(value, 0f, maxValue); }
         }
     }
 
-    public class Toggle : Selectable
-    {
-        public bool isOn;
-    }
+    public class Toggle : Selectable { }
 
     public class Button : Selectable
     {

@@ -58,6 +58,7 @@ public class AbilityTests
         Host.Press(KeyCode.E);
         Host.Step(2);
         Assert.True(wrapper.GetCurrentAnimatorStateInfo(0).IsName("OpenBlastDoor"));
+        Assert.False(wrapper.GetBool("StartAction"));
         Assert.Equal(manager.maximum, manager.currentAmount);
         Host.Step(1);
         Assert.True(generator.active);
