@@ -513,7 +513,7 @@ public class CarController : MonoBehaviour
     //Otherwise, sets friction back to the wheels' normal friction
     void DriftTurn(bool drifting)
     {
-        // The wheel flags are set in throttleWheels by other scripts, so the side lists are read from it.
+        // Other scripts set the wheel flags in throttleWheels, so the side lists are read from it.
         frontWheels = throttleWheels.FindAll(a => frontWheels.Exists(f => f.idx == a.idx));
         rearWheels = throttleWheels.FindAll(a => rearWheels.Exists(r => r.idx == a.idx));
         if(drifting)
