@@ -363,7 +363,7 @@ public class AbilityTests
         Assert.False(branch.active);
         Assert.True(Host.RunUntil(() => !cannon.abilityLock, 3f));
         Assert.Empty(Object.FindObjectsOfType<ZaldezoLazerBranch>());
-        Assert.False(cannon.SideLazors.Any(o => o.gameObject.activeSelf));
+        Assert.DoesNotContain(cannon.SideLazors, o => o.gameObject.activeSelf);
     }
 
     [Fact]
@@ -375,7 +375,7 @@ public class AbilityTests
         Host.Press(KeyCode.E);
         Host.Run(3.5f);
         Assert.True(cannon.MainLazor.gameObject.activeSelf);
-        Assert.False(cannon.SideLazors.Any(o => o.gameObject.activeSelf));
+        Assert.DoesNotContain(cannon.SideLazors, o => o.gameObject.activeSelf);
         Host.Release(KeyCode.E);
         Host.Step(3);
         Assert.True(cannon.MegaLazerSound.activeSelf);
