@@ -25,7 +25,7 @@ public static class Program
         {
             foreach (var press in script.Where(p => p.at > second - 1 && p.at <= second))
             {
-                Host.Run(press.at - (Time.time - (second - 1)) > 0 ? press.at - Time.time : 0f);
+                Host.Run(press.at - Time.time);
                 if (press.down) Host.Press(press.key); else Host.Release(press.key);
             }
             Host.Run(second - Time.time);

@@ -65,7 +65,7 @@ namespace UnityEngine
             }
         }
 
-        internal static T Instantiate<T>(T original, Vector3? position, Quaternion? rotation, bool unused, Transform parent = null) where T : Object
+        internal static T Instantiate<T>(T original, Vector3? position, Quaternion? rotation, Transform parent = null) where T : Object
         {
             GameObject source = original as GameObject ?? (original as Component).gameObject;
             Dictionary<Object, Object> map = new Dictionary<Object, Object>();
@@ -140,8 +140,7 @@ namespace UnityEngine
                 return made;
             }
             if (!UserSerializable(t) || value is Delegate) return Skip;
-            object clone = t.IsValueType ? value : RuntimeHelpers.GetUninitializedObject(t);
-            if (t.IsValueType) clone = CopyBoxed(value);
+            object clone = t.IsValueType ? CopyBoxed(value) : RuntimeHelpers.GetUninitializedObject(t);
             foreach (FieldInfo f in AllFields(t))
             {
                 object inner = CopyValue(f.GetValue(value), map, depth + 1);

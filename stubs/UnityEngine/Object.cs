@@ -33,11 +33,11 @@ namespace UnityEngine
         public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
         public override string ToString() => name + " (" + GetType().Name + ")";
 
-        public static T Instantiate<T>(T original) where T : Object => Copier.Instantiate(original, null, null, false);
+        public static T Instantiate<T>(T original) where T : Object => Copier.Instantiate(original, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            Copier.Instantiate(original, position, rotation, false);
+            Copier.Instantiate(original, position, rotation);
         public static T Instantiate<T>(T original, Transform parent) where T : Object =>
-            Copier.Instantiate(original, null, null, false, parent);
+            Copier.Instantiate(original, null, null, parent);
 
         // Takes effect at the end of the frame.
         public static void Destroy(Object obj)

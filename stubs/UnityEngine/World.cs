@@ -19,7 +19,6 @@ namespace UnityEngine
         internal static bool loading;
         internal static long frame;
         internal static double time;
-        internal static bool inFixedStep;
         internal static string pendingScene;
         // Bumped whenever objects, components or activity change, so lookups can be reused.
         internal static int version;
@@ -192,10 +191,8 @@ namespace UnityEngine
             time = frame * (double)Step;
             Input.BeginFrame();
             RunStarts();
-            inFixedStep = true;
             SendAll("FixedUpdate");
             Physics.Simulate(Step);
-            inFixedStep = false;
             RunStarts();
             SendAll("Update");
             RunInvokes();

@@ -39,6 +39,17 @@ public class AbilityTests
         Host.Release(KeyCode.E);
     }
 
+    // A wrapper whose StartAction opens it in 0.5 s and whose EndAction closes it in 1 s.
+    static Animator Wrapper()
+    {
+        manager = Scenes.Player.GetComponentInChildren<AbilityManager>();
+        Animator wrapper = RaceScene.Make("Wrapper", Scenes.Player).AddComponent<Animator>();
+        wrapper.transitions.Add(new AnimatorTransition { parameter = "StartAction", state = "OpenBlastDoor", length = 0.5f });
+        wrapper.transitions.Add(new AnimatorTransition { parameter = "EndAction", state = "CloseBlastDoor", length = 1f });
+        manager.wrapperAnimation = wrapper;
+        return wrapper;
+    }
+
     [Fact]
     public void AbilityEnergyDrainsWhileHeldBehindTheWrapperAndRefills()
     {
@@ -46,11 +57,7 @@ public class AbilityTests
         GameObject audio = null;
         Build(() =>
         {
-            manager = Scenes.Player.GetComponentInChildren<AbilityManager>();
-            wrapper = RaceScene.Make("Wrapper", Scenes.Player).AddComponent<Animator>();
-            wrapper.transitions.Add(new AnimatorTransition { parameter = "StartAction", state = "OpenBlastDoor", length = 0.5f });
-            wrapper.transitions.Add(new AnimatorTransition { parameter = "EndAction", state = "CloseBlastDoor", length = 1f });
-            manager.wrapperAnimation = wrapper;
+            wrapper = Wrapper();
             audio = RaceScene.Make("Hum", manager.gameObject, "AbilityAudio");
             audio.SetActive(false);
         });
@@ -84,14 +91,7 @@ public class AbilityTests
     public void GeneratorLockKeepsTheWrapperOpen()
     {
         Animator wrapper = null;
-        Build(() =>
-        {
-            manager = Scenes.Player.GetComponentInChildren<AbilityManager>();
-            wrapper = RaceScene.Make("Wrapper", Scenes.Player).AddComponent<Animator>();
-            wrapper.transitions.Add(new AnimatorTransition { parameter = "StartAction", state = "OpenBlastDoor", length = 0.5f });
-            wrapper.transitions.Add(new AnimatorTransition { parameter = "EndAction", state = "CloseBlastDoor", length = 1f });
-            manager.wrapperAnimation = wrapper;
-        });
+        Build(() => wrapper = Wrapper());
         manager.GetComponentInChildren<OffensiveAbilityGenerator>().abilityLock = true;
         Hold(0.1f);
         Host.Step(5);
