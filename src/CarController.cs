@@ -283,6 +283,7 @@ public class CarController : MonoBehaviour
 
         //Traction control is one thing
         TractionControl();
+        SteerHelper();
         
         //If they want to boost, add some force to its own transform if it can
         if(im.boost)
@@ -594,6 +595,11 @@ public class CarController : MonoBehaviour
         {
             // After a drift, drag eases back toward 0.1 over several seconds rather than snapping.
             rb.angularDrag = Mathf.Lerp(rb.angularDrag, 0.1f, Time.fixedDeltaTime / 3f);
+            if(previouslyDrifting && !angularResetLock)
+            {
+                StartCoroutine(ResetAngularVelocity());
+                previouslyDrifting = false;
+            }
 
             foreach (Transform dp in driftParticles)
 			{

@@ -31,7 +31,11 @@ public class PlayerCarTests
     public void BoundKeysDriveSteerAndBrakeTheCar()
     {
         Build();
+        Host.SetField(car, "m_SteerHelper", 0.6f);
         Hold(1f, KeyCode.W, KeyCode.D);
+        // The steer helper runs each physics step and tracks the car's yaw as of that step.
+        float yaw = player.transform.eulerAngles.y;
+        Assert.InRange(Host.GetField<float>(car, "m_OldRotation"), yaw - 2f, yaw);
         Assert.All(car.throttleWheels, w => Assert.Equal(car.maxForwardTorque, w.throttleWheel.motorTorque));
         Assert.All(car.throttleWheels, w => Assert.Equal(0f, w.throttleWheel.brakeTorque));
         Assert.All(car.steeringWheels, w => Assert.Equal(car.maxTurn, w.steerAngle));
@@ -101,6 +105,12 @@ public class PlayerCarTests
         Assert.False(car.driftParticles.Find("Smoke_L").gameObject.activeSelf);
         Assert.Equal(normalFront.stiffness, front.sidewaysFriction.stiffness);
         Assert.True(rb.angularDrag < 1.6f);
+        // The drift's end starts the angular reset once, holding traction control off for 3 s.
+        Assert.Single(Host.Log, l => l == "Resetting Angular Velocity");
+        Assert.True(Host.GetField<bool>(car, "wasDrifting"));
+        Host.Run(3f);
+        Assert.Contains("Done Resetting", Host.Log);
+        Assert.False(Host.GetField<bool>(car, "wasDrifting"));
     }
 
     [Fact]
