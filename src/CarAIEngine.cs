@@ -74,6 +74,8 @@ public class CarAIEngine : MonoBehaviour
                 {
                     currentWaypointIndex = currentWaypointIndex + 1;
                 }
+                currentWaypoint = allWaypoints[currentWaypointIndex].position;
+                previousWaypoint = GetPreviousWaypoint();
             }
         }
     }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using StandIn;
 using UnityEngine;
 using Xunit;
@@ -161,7 +163,15 @@ public class AiTests
         Host.Run(1f);
         Assert.Equal(1f, input.throttle);
         Assert.True(input.steer < 0f);
-        Assert.True(Host.RunUntil(() => Host.GetField<int>(pidEngine, "currentWaypointIndex") == 2, 30f));
+        // Each waypoint, by its trigger or by passing it, moves the aim on to the next one once.
+        var aimed = new List<Vector3> { Host.GetField<Vector3>(pidEngine, "currentWaypoint") };
+        Assert.True(Host.RunUntil(() =>
+        {
+            Vector3 wp = Host.GetField<Vector3>(pidEngine, "currentWaypoint");
+            if (wp != aimed[aimed.Count - 1]) aimed.Add(wp);
+            return aimed.Count == 5;
+        }, 40f));
+        Assert.Equal(Scenes.Track.waypoints.Skip(1).Take(5).Select(w => w.position), aimed);
     }
 
     [Fact]
