@@ -23,6 +23,7 @@ public class LapManagement : MonoBehaviour
 
     void Update()
     {
+        racers.RemoveAll(a => !a);
         if (!raceStarted)
         {
             return;

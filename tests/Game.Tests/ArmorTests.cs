@@ -78,6 +78,10 @@ public class ArmorTests
         Host.Run(2.5f);
         Assert.True(ai == null);
         Assert.False(player == null);
+        // The destroyed racer is dropped from the race: neither placed nor handed on.
+        Host.Step(1);
+        Assert.Equal(new[] { player.GetComponent<WayPointManager>() }, Object.FindObjectsOfType<LapManagement>()[0].racers);
+        Assert.Equal(1, player.GetComponent<WayPointManager>().placement);
         Assert.False(player.transform.Find("Body").gameObject.activeSelf);
     }
 
