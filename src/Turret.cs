@@ -95,7 +95,7 @@ public class Turret : MonoBehaviour
 
         // A car whose armor points are at or below zero is ignored and the turret swings back to
         // rest.
-        if (target.GetComponentInChildren<ArmorManager>() && target.GetComponentInChildren<ArmorManager>().GetComponent<PointReservoir>().points <= 0)
+        if (target.root.GetComponentInChildren<ArmorManager>() && target.root.GetComponentInChildren<ArmorManager>().GetComponent<PointReservoir>().points <= 0)
         {
             // Cleared first so the reset below always runs for this frame.
             posReset = false;

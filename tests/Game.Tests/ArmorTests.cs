@@ -245,6 +245,19 @@ public class ArmorTests
     }
 
     [Fact]
+    public void TurretSwingsBackToRestWhenItsTargetIsWreckedCloseBy()
+    {
+        GameObject turret = null;
+        Build(() => turret = Turret(new Vector3(0f, 0f, 150f)));
+        player.transform.position = new Vector3(0f, 0f, 141.6f);
+        Assert.True(Host.RunUntil(() => Object.FindObjectsOfType<Projectile>().Length > 0, 1f));
+        Host.SetField(armor, "respawn", false);
+        armor.TakeDamage(200f);
+        Host.Run(3f);
+        Assert.InRange(turret.transform.Find("Base").localEulerAngles.y, 0f, 1f);
+    }
+
+    [Fact]
     public void MovingTurretBodyDamagesTheCarItTouches()
     {
         GameObject turret = null;
