@@ -640,7 +640,7 @@ public class VehicleControl : MonoBehaviour
                                 wheel.collider.motorTorque = 0;
                             else
                             {
-                                wheel.collider.motorTorque = maxTorque * Mathf.Clamp(accel, 0.0f, 1.0f);
+                                wheel.collider.motorTorque = maxTorque * Mathf.Clamp(accel, 0.0f, 1.0f) * (1f + boostValue);
                                 if (wheel.brake)
                                     wheel.collider.brakeTorque = 0f;
                             }

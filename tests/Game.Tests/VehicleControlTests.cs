@@ -93,6 +93,19 @@ public class VehicleControlTests
         Host.Step(1);
         Assert.Equal(0f, car.transform.eulerAngles.z, 2);
         Assert.Equal(before.y + 3f, car.transform.position.y, 2);
+
+        // Nitro pushes the car while it drains: speed gained in 10 steps from 10 m/s, with and without.
+        float Gain(bool nitro)
+        {
+            Build();
+            Host.SetAxis("Vertical", 1f);
+            car.GetComponent<Rigidbody>().velocity = car.transform.forward * 10f;
+            if (nitro) Host.Press(KeyCode.LeftControl);
+            Host.Step(10);
+            return car.GetComponent<Rigidbody>().velocity.magnitude - 10f;
+        }
+        float plainGain = Gain(false), nitroGain = Gain(true);
+        Assert.True(nitroGain > plainGain * 1.5f, nitroGain + " vs " + plainGain);
     }
 
     [Fact]
