@@ -12,10 +12,9 @@ public class CapsuleCollisionTest : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // The points are in world space near the origin, not relative to this object, and they lie
-        // along the z axis.
-        Vector3 point0 = new Vector3(0, 0, -collider.height/2);
-        Vector3 point1 = new Vector3(0, 0, collider.height/2);  
+        // The points are this object's, along its local z axis.
+        Vector3 point0 = transform.TransformPoint(new Vector3(0, 0, -collider.height/2));
+        Vector3 point1 = transform.TransformPoint(new Vector3(0, 0, collider.height/2));  
 
         Collider[] colliders = Physics.OverlapCapsule(point0, point1, collider.radius, ~0, QueryTriggerInteraction.Ignore);
         if (colliders.Length != 0)

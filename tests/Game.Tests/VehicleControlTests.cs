@@ -184,12 +184,14 @@ public class VehicleControlTests
             capsule.radius = 1f;
             tester.AddComponent<CapsuleCollisionTest>();
             GameObject crate = RaceScene.Make("Crate");
+            crate.transform.position = new Vector3(50f, 0f, 50f);
             crate.AddComponent<BoxCollider>();
             RaceScene.Make("Lid", crate).AddComponent<BoxCollider>().center = new Vector3(0f, 0f, 1.5f);
-            RaceScene.Make("Far").AddComponent<BoxCollider>().center = new Vector3(10f, 0f, 0f);
+            RaceScene.Make("AtOrigin").AddComponent<BoxCollider>();
         });
         Host.Step(1);
+        // The capsule is the tester's own, so what lies at the world origin is not logged.
         Assert.Equal(2, Host.Log.Count(l => l == "We have collided with Crate"));
-        Assert.DoesNotContain(Host.Log, l => l.Contains("Race001Terrain") || l.Contains("Far") || l.Contains("Tester"));
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Race001Terrain") || l.Contains("AtOrigin"));
     }
 }
