@@ -122,6 +122,8 @@ public class AIAbilityBehavior : MonoBehaviour
     {
         if (target)
         {
+            // Boost is held only by the branches below that ask for it.
+            boost = false;
             CarController inputtarget = target.GetComponent<CarController>();
             CarController self = this.GetComponent<CarController>();
             Vector3 ownCarDir = transform.forward;
@@ -175,6 +177,8 @@ public class AIAbilityBehavior : MonoBehaviour
     {
         if (target)
         {
+            // Boost is held only by the branches below that ask for it.
+            boost = false;
             CarController inputtarget = target.GetComponent<CarController>();
             CarController self = this.GetComponent<CarController>();
             Vector3 ownCarDir = transform.forward;
@@ -222,6 +226,8 @@ public class AIAbilityBehavior : MonoBehaviour
     {
         if (target)
         {
+            // Boost is held only by the branches below that ask for it.
+            boost = false;
             CarController inputtarget = target.GetComponent<CarController>();
             CarController self = this.GetComponent<CarController>();
             Vector3 ownCarDir = transform.forward;
@@ -229,12 +235,11 @@ public class AIAbilityBehavior : MonoBehaviour
             Vector3 relativePos = target.transform.position - transform.position;
             float dotProduct = Vector3.Dot(relativePos, transform.forward);
             float dotProductRight = Vector3.Dot(relativePos, transform.right);
-            // The divisor uses the car's world position magnitude, not its forward length, so rads
-            // depends on where the car is in the world.
-            float rads = Mathf.Acos(dotProductRight / (relativePos.magnitude * transform.position.magnitude));
+            // The angle in degrees between the car's forward and the target.
+            float rads = Vector3.Angle(transform.forward, relativePos);
 
-            // The ranged ability fires when the target is ahead, 10 to 50 units away, and the car
-            // is moving faster than 10.
+            // The ranged ability fires when the target is ahead within 5 degrees, 10 to 50 units
+            // away, and the car is moving faster than 10.
             if (dotProduct > 0 && Mathf.Abs(rads) < 5 && distToTarget < 50f && distToTarget > 10f && self.currSpeed > 10)
             {
                 if (self.currSpeed <= inputtarget.currSpeed)
@@ -326,7 +331,7 @@ public class AIAbilityBehavior : MonoBehaviour
     }
 
    /// <summary>
-   /// Steers away from the target's side until the path distance equals the threshold, then steers
+   /// Steers away from the target's side until the path distance reaches the threshold, then steers
    /// back, and holds bumpLock until it is within 3 units of the path.
    /// </summary>
    IEnumerator ArmorBump()
@@ -342,12 +347,12 @@ public class AIAbilityBehavior : MonoBehaviour
         if(dotProductRight < 0 && CalculateDistFromPath() < wpm.pathThreshold)
             {
                 steer = 1f;
-                yield return new WaitUntil(()=>CalculateDistFromPath() == wpm.pathThreshold);
+                yield return new WaitUntil(()=>CalculateDistFromPath() >= wpm.pathThreshold);
                 steer = -1;
             } else if(dotProductRight > 0 && CalculateDistFromPath() < wpm.pathThreshold)
             {
                 steer = -1f;
-                yield return new WaitUntil(()=>CalculateDistFromPath() == wpm.pathThreshold);
+                yield return new WaitUntil(()=>CalculateDistFromPath() >= wpm.pathThreshold);
                 steer = 1;
             }
         yield return new WaitUntil(()=>CalculateDistFromPath() < 3f);

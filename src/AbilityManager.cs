@@ -75,7 +75,7 @@ public class AbilityManager : MonoBehaviour
                             wrapperBegPlayed = true;
                         }
                         wrapperOpen = true;
-                        if (AnimationSoundEnd && AnimationSoundLoop.isPlaying)
+                        if (AnimationSoundEnd && AnimationSoundLoop && AnimationSoundLoop.isPlaying)
                         {
                             AnimationSoundLoop.Stop();
                             AnimationSoundEnd.Play();
@@ -97,9 +97,8 @@ public class AbilityManager : MonoBehaviour
                     }
                 }
 
-                // The drain is per frame, not per second, so at 20 per frame a full bar of 50
-                // empties in three frames.
-                currentAmount -= consumption;
+                // consumption is per second, so at 20 a full bar of 50 empties in 2.5 seconds.
+                currentAmount -= consumption * Time.deltaTime;
             }
             else
             {
@@ -146,9 +145,9 @@ public class AbilityManager : MonoBehaviour
 
             if (currentAmount < maximum)
             {
-                // The refill is also per frame and can overshoot maximum by up to one step before
+                // recovery is also per second and can overshoot maximum by up to one step before
                 // the next frame clamps it.
-                currentAmount += recovery;
+                currentAmount += recovery * Time.deltaTime;
             }
             else
             {
@@ -181,7 +180,7 @@ public class AbilityManager : MonoBehaviour
                     {
                         wrapperEndPlayed = true;
                     }
-                    if (AnimationSoundEnd && AnimationSoundLoop.isPlaying)
+                    if (AnimationSoundEnd && AnimationSoundLoop && AnimationSoundLoop.isPlaying)
                     {
                         StartCoroutine(StopSound());
                     }

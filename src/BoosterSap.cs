@@ -155,9 +155,8 @@ public class BoosterSap :  AbilityGenerator {
                         lightningAudio.GetComponent<AudioSource>().Stop();
                     }
 
-            // An exact float equality is used here, so the ramp-down only resets once the
-            // intensity lands exactly on baseEmission.
-            if(currentIntensity == baseEmission)
+            // The ramp-down resets once the intensity is back at or below baseEmission.
+            if(currentIntensity <= baseEmission)
             {
                 enterCounter = 0;
             }

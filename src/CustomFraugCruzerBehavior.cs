@@ -35,15 +35,18 @@ public class CustomFraugCruzerBehavior : AIAbilityBehavior
             var distToTarget = Vector3.Distance(this.transform.position, target.transform.position);
             var displacement = target.transform.position-this.transform.position;
 
+            // Boost is held only by the branches below that ask for it.
+            boost = false;
+
             // Positive when the target lies ahead of this car, negative when it is behind.
             float placement = Vector3.Dot(displacement, transform.forward);
 
             // Signed lateral offset of the target: a negative value means it is to the left, so
             // the steering below turns toward its sign.
             var x = Vector3.Dot(displacement, transform.right);
-            // The result is in radians, between 0 and pi, so the "< 8" and ">= 5" tests below
-            // compare against it as raw numbers.
-            var sineturn = Mathf.Acos(x / (displacement.magnitude * transform.position.magnitude));
+            // The angle in degrees between this car's forward and the target, for the "< 8" and
+            // ">= 5" tests below.
+            var sineturn = Vector3.Angle(transform.forward, displacement);
 
             // If grappler is extended, pull the opponent in!
             if (hookScript.grappleActive)

@@ -142,7 +142,7 @@ public class EMPEmitter : AbilityGenerator {
 
         // Make sure that only Car GameObjects are being hit by this emitter and 
         // that the emitter does not collide with itself
-        if(other.transform.root.GetComponentInChildren<ArmorManager>() && other != this.transform.root.gameObject)
+        if(other.transform.root.GetComponentInChildren<ArmorManager>() && other.transform.root != this.transform.root)
         {
             target = other.transform.root.gameObject;
             Debug.Log("Target is now " + target.name);
@@ -182,7 +182,7 @@ public class EMPEmitter : AbilityGenerator {
         while (i < safeLength)
         {
             //Collision receiver's health will take damage
-            if (other.transform.root.GetComponentInChildren<ArmorManager>() && other != this.transform.root.gameObject)
+            if (other.transform.root.GetComponentInChildren<ArmorManager>() && other.transform.root != this.transform.root)
             {
                 Debug.Log("EMP collision detected");
                 other.transform.root.GetComponentInChildren<ArmorManager>().TakeDamage(damageParticle);

@@ -203,7 +203,7 @@ public class GrapplerHook : AbilityGenerator {
 
             if (grapplerEnd)
             {
-                grapplerEnd.transform.localPosition = grapplePoint.transform.position;
+                grapplerEnd.transform.position = grapplePoint.transform.position;
             }
 
             var grapplePointPos = this.transform.InverseTransformPoint(grapplePoint.transform.position);
@@ -242,7 +242,7 @@ public class GrapplerHook : AbilityGenerator {
             }
             if (grapplerEnd)
             {
-                grapplerEnd.transform.localPosition = grapplePoint.transform.position;
+                grapplerEnd.transform.position = grapplePoint.transform.position;
             }
             //Make grapple point a child of hit collider
             grapplePoint.transform.SetParent(hit.collider.transform.root);

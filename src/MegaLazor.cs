@@ -130,7 +130,8 @@ public class MegaLazor : AbilityGenerator
 
                         // Runs every frame while fireLock holds, so each enemy struck by a side
                         // beam takes smallLazorDamage per frame for the whole five-second window.
-                        var hits = Physics.CapsuleCastAll(o.transform.TransformPoint(o.GetPosition(0)), o.transform.TransformPoint(o.GetPosition(2)), o.startWidth, transform.root.transform.forward, maxDistance,-1,QueryTriggerInteraction.Ignore);
+                        // With zero distance this is an overlap test along the drawn beam.
+                        var hits = Physics.CapsuleCastAll(o.transform.TransformPoint(o.GetPosition(0)), o.transform.TransformPoint(o.GetPosition(2)), o.startWidth, transform.root.transform.forward, 0,-1,QueryTriggerInteraction.Ignore);
 
 
 
@@ -183,8 +184,8 @@ public class MegaLazor : AbilityGenerator
                                                     Vector3 u = second.transform.TransformPoint(second.GetPosition(2)) - second.transform.TransformPoint(second.GetPosition(0));
                                                     Vector3 u2 = o.transform.TransformPoint(o.GetPosition(2)) - second.transform.TransformPoint(second.GetPosition(0));
                                                     Debug.DrawLine(second.transform.TransformPoint(second.GetPosition(2)), second.transform.TransformPoint(second.GetPosition(0)), Color.blue);
-                                                    Vector3 w = hit.transform.TransformPoint(hit.point) - second.transform.TransformPoint(second.GetPosition(0));
-                                                    Debug.DrawLine(hit.transform.TransformPoint(hit.point), second.transform.TransformPoint(second.GetPosition(0)), Color.cyan);
+                                                    Vector3 w = hit.point - second.transform.TransformPoint(second.GetPosition(0));
+                                                    Debug.DrawLine(hit.point, second.transform.TransformPoint(second.GetPosition(0)), Color.cyan);
 
                                                     // Projects the hit point onto the second beam's line
                                                     // to find where a branch should spring from.
@@ -199,7 +200,7 @@ public class MegaLazor : AbilityGenerator
                                                         point = o.transform.TransformPoint(o.GetPosition(2));
                                                     }
 
-                                                    Quaternion lookRotation = Quaternion.LookRotation(hit.transform.root.position);
+                                                    Quaternion lookRotation = Quaternion.LookRotation(hit.transform.root.position - point);
 
                                                     var lazerBranchTarget = Instantiate(lazerBranch, point, lookRotation);
 
@@ -260,7 +261,7 @@ public class MegaLazor : AbilityGenerator
                     Vector3 dir = MainLazor.GetPosition(MainLazor.positionCount - 1) - MainLazor.GetPosition(0);
                     float maxDistance = dir.magnitude;
 
-                    var hits = Physics.CapsuleCastAll(exitPoint.position, MainLazor.transform.TransformPoint(MainLazor.GetPosition(MainLazor.positionCount - 1)), MainLazor.endWidth, transform.root.transform.forward, maxDistance, -1, QueryTriggerInteraction.Ignore);
+                    var hits = Physics.CapsuleCastAll(exitPoint.position, MainLazor.transform.TransformPoint(MainLazor.GetPosition(MainLazor.positionCount - 1)), MainLazor.endWidth, transform.root.transform.forward, 0, -1, QueryTriggerInteraction.Ignore);
 
 
 
@@ -388,7 +389,9 @@ public class MegaLazor : AbilityGenerator
                         else
                         {
                             MainLazor.startWidth -= speed;
-                            MainLazor.widthCurve.keys[1].value -= speed;
+                            Keyframe[] fizzleKeys = MainLazor.widthCurve.keys;
+                            fizzleKeys[1].value -= speed;
+                            MainLazor.widthCurve = new AnimationCurve(fizzleKeys);
                             MainLazor.endWidth -= speed;
 
                             MegaLazerSound.GetComponent<AudioSource>().volume = MegaLazerSound.GetComponent<AudioSource>().volume - .1f;
@@ -540,6 +543,7 @@ public class MegaLazor : AbilityGenerator
 
                 SmallLazerSound.transform.localPosition = newPosition;
                 SmallLazerSound.SetActive(true);
+                SmallLazerSound.GetComponent<AudioSource>().volume = 1f; // the last fizzle turned it down
 
                 LineRenderer second = o.transform.GetChild(0).GetComponent<LineRenderer>();
 

@@ -43,7 +43,7 @@ public class PillagerZapHit : MonoBehaviour
         //when i was doing other.GetComponent<ArmorManager>
 
         ArmorManager armor = other.transform.root.GetComponentInChildren<ArmorManager>();
-        if (armor && other != transform.root.gameObject)
+        if (armor && other.transform.root != transform.root)
         {
             // A new target marks the old one so its shock effect is removed on the next Update.
             if (target && target != other.transform.root.gameObject)
@@ -60,7 +60,7 @@ public class PillagerZapHit : MonoBehaviour
         // the event count.
         for (int i = 0; i < 1; i++)
         {
-            if (armor && other != transform.root.gameObject)
+            if (armor && other.transform.root != transform.root)
             {
                 armor.TakeDamage(sapDamageRate);
                 ArmorManager myArmor = transform.root.GetComponentInChildren<ArmorManager>();

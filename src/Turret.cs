@@ -111,12 +111,14 @@ public class Turret : MonoBehaviour
         // Lerp factor scales with frame time; at turnSpeed 10 and 60 fps each frame closes about a
         // sixth of the remaining angle.
         Vector3 rot = Quaternion.Lerp(partToRotate.rotation, lookRotation, Time.deltaTime * turnSpeed).eulerAngles;
-        Vector3 rotx = Quaternion.Lerp(partToRotateX.localRotation, lookRotation, Time.deltaTime * turnSpeed).eulerAngles;
+        Vector3 rotx = Quaternion.Lerp(partToRotateX.rotation, lookRotation, Time.deltaTime * turnSpeed).eulerAngles;
 
         // Yaw part keeps only y so the base never tilts.
         partToRotate.rotation = Quaternion.Euler(0, rot.y, 0);
-        // Pitch is only applied while the blended x angle lies between minXTurn and maxXTurn.
-        if (rot.x < maxXTurn && rot.x > minXTurn) // when out of bounds, do not rotate x
+        // Pitch is only applied while the blended x angle, taken as -180..180, lies between
+        // minXTurn and maxXTurn.
+        float pitch = rot.x > 180f ? rot.x - 360f : rot.x;
+        if (pitch < maxXTurn && pitch > minXTurn) // when out of bounds, do not rotate x
         {
             partToRotateX.localRotation = Quaternion.Euler(rotx.x, 0, 0);
         }
@@ -218,18 +220,17 @@ public class Turret : MonoBehaviour
         if (collision.transform.GetComponentInChildren<ArmorManager>()) // if its a vehicle, and armor is equiped
         {
             PointReservoir vehicleArmor = collision.transform.Find("Armor").GetComponent<PointReservoir>();
-            float towerEnergy = KineticEnergy(transform.GetComponent<Rigidbody>());
+            float towerEnergy = KineticEnergy(collision.transform.GetComponent<Rigidbody>());
 
-            // Energy is divided by 1000 before being taken from the armor; e.g. mass 2000 at speed
-            // 5 gives 5000, so 5 points.
+            // The ramming car's energy is divided by 1000 before being taken from its armor; e.g.
+            // mass 2000 at speed 5 gives 25000, so 25 points.
             vehicleArmor.takeDeduction(towerEnergy / 1000); // lose out on energy
         }
     }
 
     float KineticEnergy(Rigidbody rb)
     {
-        // Uses speed, not speed squared, so this grows linearly with velocity.
-        return 0.5f * rb.mass * rb.velocity.magnitude;
+        return 0.5f * rb.mass * rb.velocity.sqrMagnitude;
     }
 
     void ResetPosition()

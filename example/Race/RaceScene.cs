@@ -239,8 +239,8 @@ public static class RaceScene
         controller.ability = ability;
         AbilityManager abilityManager = ability.AddComponent<AbilityManager>();
         abilityManager.maximum = 100f;
-        abilityManager.consumption = 0.5f;
-        abilityManager.recovery = 0.25f;
+        abilityManager.consumption = 25f;
+        abilityManager.recovery = 12.5f;
         Host.SetField(armorManager, "ability", abilityManager);
         GameObject generatorObject = Make("Generator", ability);
         generatorObject.AddComponent<ParticleSystem>();

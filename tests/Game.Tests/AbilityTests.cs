@@ -70,9 +70,11 @@ public class AbilityTests
         Host.Step(1);
         Assert.True(generator.active);
         Assert.True(audio.activeSelf);
-        Assert.Equal(manager.maximum - manager.consumption, manager.currentAmount);
+        // consumption and recovery are per second, not per frame.
+        float drain = manager.consumption * Time.deltaTime, refill = manager.recovery * Time.deltaTime;
+        Assert.Equal(manager.maximum - drain, manager.currentAmount);
         Assert.Equal(manager.currentAmount, Scenes.Hud.energy.value);
-        manager.currentAmount = manager.consumption;
+        manager.currentAmount = drain;
         Host.Step(2);
         Assert.Equal(0f, manager.currentAmount);
         Assert.False(generator.active);
@@ -80,9 +82,9 @@ public class AbilityTests
 
         Host.Release(KeyCode.E);
         Host.Step(2);
-        Assert.Equal(2 * manager.recovery, manager.currentAmount);
+        Assert.Equal(2 * refill, manager.currentAmount, 4);
         Assert.True(wrapper.GetCurrentAnimatorStateInfo(0).IsName("CloseBlastDoor"));
-        manager.currentAmount = manager.maximum - manager.recovery / 2f;
+        manager.currentAmount = manager.maximum - refill / 2f;
         Host.Step(2);
         Assert.Equal(manager.maximum, manager.currentAmount);
     }
@@ -126,6 +128,8 @@ public class AbilityTests
     {
         BoosterSap sap = null;
         Build(() => sap = Sapper(Scenes.Player), 0.5f);
+        // A step whose sums don't retrace exactly on the way down.
+        sap.generatorLightSpeed = 0.7f;
         rival.transform.position = player.transform.position + player.transform.right * 4f;
         Host.Press(KeyCode.E);
         Host.Step(2);
@@ -142,6 +146,14 @@ public class AbilityTests
         Host.Run(0.6f);
         Assert.False(lightning.isPlaying);
         Assert.False(sap.lightningAudio.GetComponent<AudioSource>().isPlaying);
+
+        // Once the glow has faded, the next press starts the generator sound again.
+        Host.Release(KeyCode.E);
+        Host.Run(3f);
+        Assert.False(sap.GeneratorSound.isPlaying);
+        Host.Press(KeyCode.E);
+        Host.Step(2);
+        Assert.True(sap.GeneratorSound.isPlaying);
     }
 
     [Fact]
@@ -166,6 +178,11 @@ public class AbilityTests
         Assert.Null(rival.transform.Find("Sapper Shock(Clone)"));
         Host.Run(1.2f);
         Assert.Null(second.transform.Find("Sapper Shock(Clone)"));
+
+        // A hit on the owner's own body is no target.
+        Host.ParticleHit(lightning, player.transform.Find("Body").gameObject);
+        Host.Step(1);
+        Assert.Null(player.transform.Find("Sapper Shock(Clone)"));
     }
 
     static EMPEmitter Emp(GameObject car)
@@ -196,6 +213,8 @@ public class AbilityTests
         Assert.Equal(emp.EMPActive, emp.EMPInside.GetComponent<Renderer>().material);
 
         CarController wheels = rival.GetComponent<CarController>();
+        Host.ParticleHit(emp.EMPEmitterSystem, player.transform.Find("Body").gameObject, 4);
+        Assert.Equal(100f, Armor(player));
         Host.ParticleHit(emp.EMPEmitterSystem, rival.transform.Find("Body").gameObject, 4);
         Assert.Equal(100f - 4 * emp.damageParticle, Armor(rival), 3);
         Host.Run(1f);
@@ -329,18 +348,21 @@ public class AbilityTests
         return cannon;
     }
 
-    static void Ahead(GameObject car, float forward, float right) =>
-        car.transform.SetPositionAndRotation(player.transform.position + player.transform.forward * forward + player.transform.right * right, player.transform.rotation);
+    static void Ahead(GameObject car, float forward, float right) => Ahead(player, car, forward, right);
+
+    static void Ahead(GameObject from, GameObject car, float forward, float right) =>
+        car.transform.SetPositionAndRotation(from.transform.position + from.transform.forward * forward + from.transform.right * right, from.transform.rotation);
 
     [Fact]
     public void ShortChargeFiresSideBeamsThatDamageAndBranchToCarsBeside()
     {
         MegaLazor cannon = null;
-        GameObject beside = null;
+        GameObject beside = null, far = null;
         Build(() =>
         {
             cannon = Cannon(Scenes.Player);
             beside = Scenes.Car("Beside", "Untagged", 0.45f);
+            far = Scenes.Car("Far", "Untagged", 0.4f);
         }, 0.45f);
         Ahead(rival, 15f, -1.5f);
         Ahead(beside, 15f, -4.5f);
@@ -356,21 +378,37 @@ public class AbilityTests
         Assert.True(Armor(rival) <= 100f - 2 * cannon.smallLazorDamage);
         ZaldezoLazerBranch branch = Object.FindObjectsOfType<ZaldezoLazerBranch>().Single();
         Assert.Equal(beside, branch.target);
+        // The branch springs from the beam beside its target.
+        Assert.InRange(player.transform.InverseTransformPoint(branch.transform.position).z, 12f, 18f);
+        // A car 8 past the drawn tip is out of the beam.
+        Ahead(far, 2.5f + cannon.SideLazors[0].GetPosition(2).z + 8f, -1.5f);
         Host.Step(2);
         Assert.True(Armor(beside) < 100f);
+        Assert.Equal(100f, Armor(far));
 
         Host.Run(5f);
         Assert.False(branch.active);
         Assert.True(Host.RunUntil(() => !cannon.abilityLock, 3f));
         Assert.Empty(Object.FindObjectsOfType<ZaldezoLazerBranch>());
         Assert.DoesNotContain(cannon.SideLazors, o => o.gameObject.activeSelf);
+
+        // The next shot is heard again at full volume.
+        Hold(1f);
+        Host.Step(3);
+        Assert.True(cannon.SmallLazerSound.activeSelf);
+        Assert.Equal(1f, cannon.SmallLazerSound.GetComponent<AudioSource>().volume);
     }
 
     [Fact]
     public void LongChargeFiresTheMainBeamForFiveSeconds()
     {
         MegaLazor cannon = null;
-        Build(() => cannon = Cannon(Scenes.Player), 0.45f);
+        GameObject far = null;
+        Build(() =>
+        {
+            cannon = Cannon(Scenes.Player);
+            far = Scenes.Car("Far", "Untagged", 0.4f);
+        }, 0.45f);
         Ahead(rival, 25f, 0f);
         Host.Press(KeyCode.E);
         Host.Run(3.5f);
@@ -381,6 +419,10 @@ public class AbilityTests
         Assert.True(cannon.MegaLazerSound.activeSelf);
         Assert.True(cannon.MainLazor.GetPosition(2).z > 30f);
         Assert.Equal(0f, Armor(rival));
+        // A car 8 past the drawn tip is out of the beam.
+        Ahead(far, 2.5f + cannon.MainLazor.GetPosition(2).z + 8f, 0f);
+        Host.Step(2);
+        Assert.Equal(100f, Armor(far));
         Host.Run(4.8f);
         Assert.True(cannon.MainLazor.gameObject.activeSelf);
         Assert.True(Host.RunUntil(() => !cannon.MainLazor.gameObject.activeSelf, 1f));
@@ -410,8 +452,11 @@ public class AbilityTests
         }
         Check(AbilityType.AOE, 15f, 0f, true);
         Check(AbilityType.Melee, 25f, 0f, false);
-        Check(AbilityType.Ranged, 30f, -3f, true);
+        Check(AbilityType.Ranged, 30f, -2f, true);
         Assert.Equal(-1f, behavior.steer);
+        // 11 degrees off the nose: it steers toward the target and holds fire.
+        Check(AbilityType.Ranged, 30f, 6f, false);
+        Assert.Equal(1f, behavior.steer);
         Check(AbilityType.Ranged, 5f, 0f, false);
         Check(AbilityType.Leading, -20f, 2f, true);
         Check(AbilityType.Leading, 20f, 2f, false);
@@ -422,6 +467,9 @@ public class AbilityTests
         Check(AbilityType.AOE, 40f, 0f, false);
         Assert.True(behavior.boost);
         Assert.Equal(1f, behavior.throttle);
+        // In range again, the boost is let go.
+        Check(AbilityType.AOE, 15f, 0f, true);
+        Assert.False(behavior.boost);
 
         behavior.target = null;
         Host.Step(1);
@@ -449,6 +497,14 @@ public class AbilityTests
             RaceScene.JoinCar(ai, Scenes.Track, 0.45f, 0.03f, 32f);
         }, 0.49f, "AI");
         player.transform.position = new Vector3(0f, 0f, 400f);
+        // 26 degrees off the nose it turns toward the target and holds the hook.
+        Vector3 start = rival.transform.position;
+        Ahead(ai, rival, 25f, 12f);
+        ai.GetComponent<Rigidbody>().velocity = ai.transform.forward * 15f;
+        Host.Step(2);
+        Assert.False(ai.GetComponent<InputManager>().ability);
+        Assert.Equal(1f, ai.GetComponent<InputManager>().steer);
+        rival.transform.position = start;
         Assert.True(Host.RunUntil(() => hook.grappledOpponent, 10f));
         Assert.True(Host.RunUntil(() => ai.GetComponent<InputManager>().boost, 1f));
         Assert.Equal(1f, ai.GetComponent<InputManager>().throttle);

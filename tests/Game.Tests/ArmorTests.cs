@@ -258,13 +258,30 @@ public class ArmorTests
     }
 
     [Fact]
-    public void MovingTurretBodyDamagesTheCarItTouches()
+    public void CarRammingTheTurretLosesItsKineticEnergyOverAThousandInArmor()
     {
         GameObject turret = null;
         Build(() => turret = Turret(new Vector3(0f, 0f, 300f)));
-        turret.transform.position = player.transform.position + player.transform.right * 3f;
-        turret.GetComponent<Rigidbody>().velocity = -player.transform.right * 5f;
+        // Off the ground and without drag nothing slows the car before it hits.
+        player.transform.position += Vector3.up * 3f;
+        player.GetComponent<Rigidbody>().drag = 0f;
+        turret.transform.position = player.transform.position + player.transform.forward * 4f;
+        player.GetComponent<Rigidbody>().velocity = player.transform.forward * 5f;
         Assert.True(Host.RunUntil(() => points.points < points.maxPoints, 1f));
-        Assert.Equal(points.maxPoints - 0.5f * 2000f * 5f / 1000f, points.points, 2);
+        Assert.Equal(points.maxPoints - 0.5f * 1000f * 5f * 5f / 1000f, points.points, 2);
+    }
+
+    [Fact]
+    public void TurretOnARotatedBasePitchesUpTowardACarSlightlyAbove()
+    {
+        GameObject turret = null;
+        // The turret stands 1 below the car and 20 behind it on the world's z axis.
+        Build(() => turret = Turret(new Vector3(0f, -1f, 120f)));
+        turret.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+        player.transform.position = new Vector3(0f, 0f, 100f);
+        // 2.86 degrees up; the head closes in on it at the turn speed whichever way the base faced.
+        Host.Run(0.4f);
+        float pitch = turret.transform.Find("Base/Head").localEulerAngles.x;
+        Assert.InRange(pitch > 180f ? pitch - 360f : pitch, -2.95f, -2.75f);
     }
 }
