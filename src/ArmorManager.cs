@@ -29,8 +29,8 @@ public class ArmorManager : MonoBehaviour {
     void Update()
     {
 		// coroutlock stops a new resetCar from starting every frame while points stay at zero
-		// during the respawn delay.
-		if(points.points <= 0 && !coroutlock)
+		// during the respawn delay, and destroyed stops a wreck from being handled again.
+		if(points.points <= 0 && !coroutlock && !destroyed)
 		{
             if(manager && !wasCheating)
             {
@@ -107,7 +107,10 @@ public class ArmorManager : MonoBehaviour {
             }
         }
         parent.GetComponent<AudioSource>().enabled = true;
-        parent.GetComponent<CarController>().enabled = true;
+        if (parent.GetComponent<CarController>())
+        {
+            parent.GetComponent<CarController>().enabled = true;
+        }
     }
 
     /// <summary>
@@ -220,9 +223,10 @@ public class ArmorManager : MonoBehaviour {
             }
         }
 
-        // Runs for every car, so an InputManager is required at this point even though the
-        // branches above check for it.
-        parent.GetComponent<InputManager>().brake = false;
+        if (parent.GetComponent<InputManager>())
+        {
+            parent.GetComponent<InputManager>().brake = false;
+        }
 		ActivateBodyFromParent(parent);
 		points.points = points.maxPoints;
         ability.currentAmount = ability.maximum;
@@ -240,7 +244,10 @@ public class ArmorManager : MonoBehaviour {
 			
 		}
 
-        parent.GetComponent<InputManager>().enabled = true;
+        if (parent.GetComponent<InputManager>())
+        {
+            parent.GetComponent<InputManager>().enabled = true;
+        }
         if (parent.tag == "AI")
         {
             parent.GetComponent<CarEngine>().enabled = true;

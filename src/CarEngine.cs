@@ -374,10 +374,10 @@ public class CarEngine : MonoBehaviour {
 		Debug.DrawRay(this.transform.position, this.transform.forward * 50, Color.red);
 		Vector3 startPrediction = futureHeading.transform.position + futureHeading.transform.forward;
 		error = AIVehicleMath.GetCrossTrackError(startPrediction, currentNodeWayPoint.node.position, nextNodeTwo.node.position);
-		// This uses the same wrap rule for the second look-ahead. Whichever end is node 0 is
-		// replaced by 1, so the midpoint stays ahead of the car.
+		// This uses the same wrap rule for the second look-ahead. Node 0 at the segment's end is
+		// replaced by 1, so the midpoint stays ahead of the car; at its start it stays 0.
 		if(nextNode == nodes[0]){
-			localFutureHeader = (1f + nextNodeThree.progressPoint)/2;
+			localFutureHeader = (nextNode.progressPoint + nextNodeThree.progressPoint)/2;
 		} else if(nextNodeThree == nodes[0]){
 			localFutureHeader = (nextNode.progressPoint + 1)/2;
 		} else {
@@ -466,7 +466,7 @@ public class CarEngine : MonoBehaviour {
 		if((!coastLock && reverseLock && !reversing) || (!coastLock && !reverseLock && reversing)){ //Order matters for IF CHAINS
 		//This part should handle the following issue: If the racer stops in the middle of coasting and reversing, then it will currently try to pick
 		//up its driving, and run into the same issue over and over until it collides fully with a wall. This would hopefully fix it.
-			StopCoroutine(Reverse(1f));
+			if(reverseRoutine != null){ StopCoroutine(reverseRoutine); }
 			Debug.Log("Correcting lock");
 			// A car held under 3 units of speed accumulates fixed-step time. After about one
 			// second it is handed to RecoverRacer and the timer restarts.
@@ -695,7 +695,7 @@ public class CarEngine : MonoBehaviour {
     	this.coastLock = true;
 
 		im.throttle = 0f;
-		yield return new WaitUntil(() => rb.velocity.magnitude < idealSpeed);
+		yield return new WaitUntil(() => rb.velocity.magnitude <= idealSpeed);
 		im.throttle = 1f;
 		coastLock = false;
     }
@@ -805,7 +805,8 @@ public class CarEngine : MonoBehaviour {
 			// A reverse starts only after the car is nearly stopped against a barrier or terrain
 			// and the sensors report reversing. The lock prevents a second reverse from starting.
 			if(rb.velocity.magnitude < 1f && !reverseLock && reversing){
-				StartCoroutine(Reverse(3f));
+				reverseRoutine = Reverse(3f);
+				StartCoroutine(reverseRoutine);
 			}
 		}
 	}

@@ -32,7 +32,7 @@ public class CarSwitchboard : MonoBehaviour
 
         // The player car takes AI input off and its CarEngine disabled so player input is not
         // overridden.
-        currentCar.gameObject.SetActive(true);
+        currentCar.transform.Find("CarFollow").gameObject.SetActive(true);
         currentCar.GetComponent<InputManager>().AI = false;
         if (currentCar.GetComponent<CarEngine>())
         {
@@ -43,6 +43,9 @@ public class CarSwitchboard : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
+        // With a single car there is no other car to hand control to.
+        if (cars.Length < 2) return;
+
         // Index of currentCar in cars, e.g. 2 when it is the third entry; it equals cars.Length if
         // not found.
         var currentCarIndex = cars.TakeWhile((p, i) => p != currentCar).Count();

@@ -40,7 +40,7 @@ public class FinishedCamera : MonoBehaviour
         List<GameObject> allObjs = GameObjectComponents.FindAllObjectsInScene();
 
         // The spots are the holder's direct children only.
-        spectatorSpotsHolder = allObjs.Find(delegate (GameObject a) { return a.name == "SpectateSpotHolder"; }).transform;
+        spectatorSpotsHolder = allObjs.Find(delegate (GameObject a) { return a.name == "SpectateSpotHolder"; })?.transform;
         if (spectatorSpotsHolder)
         {
             foreach (Transform child in spectatorSpotsHolder)
@@ -165,7 +165,8 @@ public class FinishedCamera : MonoBehaviour
         // This is to determine which spot goes to spot where both vehicles (if in spectate mode) end up here
         float distance = Mathf.Infinity;
         GameObject gameObject = new GameObject();
-        Transform bestTarget = gameObject.transform;
+        // With no spot the camera stays under its current parent.
+        Transform bestTarget = transform.parent;
 
         // Straight-line nearest spot to the car. On a tie, the first spot found is kept.
         foreach (Transform transform in spectatorSpots)

@@ -36,8 +36,8 @@ public class FinishedMenuManagement : MonoBehaviour
             temp.tag = racer.gameObject.tag;
             if (racer.gameObject.tag == "Player")
             {
-                // From the finished racers, a player or AI is added only while its list is still
-                // empty. Every racer still in lapInfo.racers is added.
+                // From the finished racers, the player is added only while its list is still
+                // empty, and every AI is added. Every racer still in lapInfo.racers is added.
                 if (gv.restartVehiclesPlayer.Count == 0)
                 {
                     gv.restartVehiclesPlayer.Add(temp);
@@ -45,10 +45,7 @@ public class FinishedMenuManagement : MonoBehaviour
             }
             else
             {
-                if(gv.restartVehiclesAI.Count == 0)
-                {
-                    gv.restartVehiclesAI.Add(temp);
-                }
+                gv.restartVehiclesAI.Add(temp);
             }
         }
         if (lapInfo.racers.Count > 0)

@@ -19,10 +19,9 @@ public class PowerZone : MonoBehaviour
 
     private void OnTriggerEnter(Collider other) {
         AICar.GetComponent<InputManager>().brake = true;
-        // Multiplies, so each extra enter before an exit scales the values down again, e.g. 0.5
-        // twice gives 0.25.
-        AICar.GetComponent<CarController>().bAcceleration *= brakingPercent;
-        AICar.GetComponent<CarController>().acceleration *= accelPercent;
+        // Set, not multiplied, so another enter before an exit leaves the values as they are.
+        AICar.GetComponent<CarController>().bAcceleration = brakingPercent;
+        AICar.GetComponent<CarController>().acceleration = accelPercent;
 
     }
 

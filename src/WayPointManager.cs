@@ -91,11 +91,11 @@ public class WayPointManager : MonoBehaviour
         }
 
         // get waypoint stuff
-        Transform[] pathTransforms = path.GetComponentsInChildren<Transform>();
         nodes = new List<WayPointNode>();
 
         if (path)
         {
+            Transform[] pathTransforms = path.GetComponentsInChildren<Transform>();
             spline = path.GetComponent<BezierSpline>();
 
             for (int i = 0; i < pathTransforms.Length; i++)
@@ -615,7 +615,7 @@ public class WayPointManager : MonoBehaviour
     IEnumerator PlayResults(float seconds)
     {
         yield return new WaitForSeconds(seconds);
-        if (!IntroloopPlayer.Instance)
+        if (IntroloopPlayer.Instance)
         {
             IntroloopPlayer.Instance.Preload(raceResults);
         }
@@ -712,7 +712,7 @@ public class WayPointManager : MonoBehaviour
             {
                 foreach (Transform t in GetComponentsInChildren<Transform>())
                 {
-                    if (t.transform != transform.parent.transform && t.gameObject.name != "Armor")
+                    if (t.transform != transform && t.gameObject.name != "Armor")
                     {
                         t.gameObject.SetActive(false);
                     }
@@ -726,7 +726,10 @@ public class WayPointManager : MonoBehaviour
                 GetComponent<CarEngine>().enabled = false;
             }
             // GUI trigger recovery
-            GetComponent<InputManager>().enabled = false;
+            if (GetComponent<InputManager>())
+            {
+                GetComponent<InputManager>().enabled = false;
+            }
             yield return new WaitForSeconds(2.5f);
             float recoverPlacement = 0;
             splineWayPoint.spline.FindNearestPointTo(lastPoint, out recoverPlacement);
@@ -741,10 +744,16 @@ public class WayPointManager : MonoBehaviour
             {
                 wheel.brakeTorque = 0;
             }
-            GetComponent<InputManager>().brake = false;
+            if (GetComponent<InputManager>())
+            {
+                GetComponent<InputManager>().brake = false;
+            }
             ActivateBody(transform);
 
-            GetComponent<InputManager>().enabled = true;
+            if (GetComponent<InputManager>())
+            {
+                GetComponent<InputManager>().enabled = true;
+            }
             if (transform.tag == "AI")
             {
                 transform.GetComponent<CarEngine>().enabled = true;

@@ -50,6 +50,18 @@ public class AiTests
     }
 
     [Fact]
+    public void FarLookAheadTwoNodesBeforeTheLapEndLiesJustPastTheStart()
+    {
+        Build(0.7f);
+        Host.Step(1);
+        ai.GetComponent<WayPointManager>().currentNode = 9;
+        Host.Step(2);
+        // Its segment runs from node 0 to node 1 of twelve.
+        Vector3 ahead = engine.secondaryFutureHeading.transform.position;
+        Assert.True(Vector3.Distance(ahead, Scenes.Track.spline.GetPoint(1f / 24f)) < 3f);
+    }
+
+    [Fact]
     public void AttributesReplaceTheEngineValuesInAwake()
     {
         Scenes.Race(() =>
@@ -88,6 +100,14 @@ public class AiTests
         ai.transform.Find("Armor").GetComponent<PointReservoir>().points = 90f;
         Host.Step(2);
         Assert.True(im.steer < 0.5f);
+
+        // Within 5 of the energy it coasts to a stop, then drives on.
+        ai.transform.Find("Armor").GetComponent<PointReservoir>().points = 70f;
+        energy.transform.position = t.position + t.forward * 3f;
+        ai.GetComponent<Rigidbody>().velocity = t.forward * 5f;
+        Host.Step(2);
+        Assert.Equal(0f, im.throttle);
+        Assert.True(Host.RunUntil(() => im.throttle == 1f, 5f));
     }
 
     [Fact]

@@ -62,6 +62,37 @@ public class ArmorTests
     }
 
     [Fact]
+    public void WreckedCarWithoutInputManagerRespawnsAtItsNode()
+    {
+        GameObject dummy = null;
+        ArmorManager dummyArmor = null;
+        Build(() =>
+        {
+            dummy = RaceScene.Make("Dummy");
+            dummy.AddComponent<Rigidbody>();
+            dummy.AddComponent<AudioSource>();
+            WayPointManager manager = dummy.AddComponent<WayPointManager>();
+            RaceScene.Make("Body", dummy, "CarPiece");
+            RaceScene.Make("DamageSmoke", dummy).AddComponent<DamageFX>();
+            RaceScene.Make("Explosion", dummy).SetActive(false);
+            GameObject armorObject = RaceScene.Make("Armor", dummy);
+            dummyArmor = armorObject.AddComponent<ArmorManager>();
+            Host.SetField(dummyArmor, "points", armorObject.AddComponent<PointReservoir>());
+            Host.SetField(dummyArmor, "manager", manager);
+            Host.SetField(dummyArmor, "ability", RaceScene.Make("Ability", dummy).AddComponent<AbilityManager>());
+            dummyArmor.recoverEffect = RaceScene.Effect("RecoverEffect");
+            RaceScene.JoinCar(dummy, Scenes.Track, 0.6f, 0.03f, 32f);
+        });
+        dummyArmor.TakeDamage(200f);
+        Host.Step(1);
+        Assert.False(dummy.transform.Find("Body").gameObject.activeSelf);
+        Host.Run(3.6f);
+        Assert.Equal(Scenes.Track.waypoints[0].position, dummy.transform.position);
+        Assert.True(dummy.transform.Find("Body").gameObject.activeSelf);
+        Assert.Equal(dummyArmor.GetMaxPoints(), dummyArmor.GetCurrentPoints());
+    }
+
+    [Fact]
     public void WithoutRespawnAWreckIsHiddenAndOnlyAnAiCarIsDestroyed()
     {
         GameObject ai = null;

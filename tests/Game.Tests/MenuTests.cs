@@ -195,17 +195,21 @@ public class MenuTests
     public void RestartFillsTheRestartListsAndReloadsTheRace()
     {
         Host.Reset();
-        Host.Build(() => RaceScene.BuildRace(1), "Race");
+        Host.Build(() => RaceScene.BuildRace(2), "Race");
         Host.Step(1);
         GameObject player = GameObject.FindGameObjectWithTag("Player");
         Transform rig = player.transform.Find("CarFollow");
         WayPointManager manager = player.GetComponent<WayPointManager>();
         BezierSpline line = manager.path.GetComponent<BezierSpline>();
-        for (int i = 0; i < 3; i++)
+        // Both AI racers finish before the player.
+        foreach (GameObject car in GameObject.FindGameObjectsWithTag("AI").Append(player))
         {
-            player.transform.SetPositionAndRotation(line.GetPoint(0.985f), RaceScene.Facing(line, 0.985f));
-            player.GetComponent<Rigidbody>().velocity = player.transform.forward * 15f;
-            Host.Run(1.5f);
+            for (int i = 0; i < 3; i++)
+            {
+                car.transform.SetPositionAndRotation(line.GetPoint(0.985f), RaceScene.Facing(line, 0.985f));
+                car.GetComponent<Rigidbody>().velocity = car.transform.forward * 15f;
+                Host.Run(1.5f);
+            }
         }
         Host.Run(3f);
         GlobalVehicle roster = GlobalVehicle.Instance;
@@ -217,7 +221,7 @@ public class MenuTests
         Host.Step(1);
         Assert.Same(roster, GlobalVehicle.Instance);
         Assert.Equal(new[] { "Interceptor" }, roster.restartVehiclesPlayer.Select(v => v.name));
-        Assert.Equal(new[] { "Raider1" }, roster.restartVehiclesAI.Select(v => v.name));
+        Assert.Equal(new[] { "Raider1", "Raider2" }, roster.restartVehiclesAI.Select(v => v.name));
         Assert.True(player == null);
         Assert.NotNull(GameObject.FindGameObjectWithTag("Player"));
     }
@@ -256,6 +260,11 @@ public class MenuTests
         Tap(KeyCode.P);
         Tap(KeyCode.P);
         Check(2);
+        Tap(KeyCode.O);
+        Check(0);
+
+        // With one car the key leaves it player driven.
+        board.cars = new[] { cars[0] };
         Tap(KeyCode.O);
         Check(0);
     }

@@ -142,6 +142,19 @@ public class RaceTests
     }
 
     [Fact]
+    public void FinishedCameraWithoutSpectateSpotsStaysWithItsCar()
+    {
+        Build();
+        Object.Destroy(GameObject.Find("SpectateSpotHolder"));
+        Host.Step(1);
+        Transform rig = player.transform.Find("CarFollow");
+        for (int i = 0; i < 3; i++) Drive(0.985f, 15f, 1.5f);
+        Host.Run(30f);
+        Assert.False(rig == null);
+        Assert.Equal(player.transform, rig.parent);
+    }
+
+    [Fact]
     public void RacerEnteringARespawnZoneIsSetBackAtItsNode()
     {
         Build();
