@@ -480,6 +480,7 @@ public class CarController : MonoBehaviour
     {
         {
             WheelHit wheelHit;
+            tcActive = false;
             // Assumes at least four entries in throttleWheels; fewer throws an index error.
             for (int i = 0; i < 4; i++)
             {
@@ -496,16 +497,11 @@ public class CarController : MonoBehaviour
         // so drift slip is not treated as loss of grip.
         if(sidewaysSlip >= m_SlipLimit && Mathf.Abs(currSpeed) > 1f && !im.drift && !wasDrifting)
         {
-            // tcActive is overwritten per wheel, so after the loop it reflects only the last wheel
-            // checked.
+            // tcActive stays set for the step once any wheel slips.
             tcActive = true;
             wheel.motorTorque = 0;
             // Brake grows with sideways slip; the + 1 keeps a small brake even at the threshold.
             wheel.brakeTorque = brakeStrength * 0.75f * Mathf.Abs(sidewaysSlip) + 1f;
-        }
-        else
-        {
-            tcActive = false;
         }
     }
 
@@ -646,9 +642,9 @@ public class CarController : MonoBehaviour
 
     void EngineSound()
     {
-        // If no gear threshold exceeds currSpeed, gearNum stays 0, so a speed above the last gear
-        // (but not above topSpeed) is measured against the first band and pitch can exceed 2.
-        int gearNum = 0;
+        // If no gear threshold exceeds currSpeed, gearNum stays at the last gear, so a speed above
+        // it (but not above topSpeed) is measured against the last band.
+        int gearNum = gearRatio.Length - 1;
         for(int  i = 0; i < gearRatio.Length; i++)
         {
             if(gearRatio[i] > currSpeed)
@@ -750,9 +746,9 @@ public class CarController : MonoBehaviour
                 Quaternion rot = Quaternion.LookRotation(cp.normal);
                 GameObject particle = Instantiate(crashImpact, cp.point, rot);
                 Debug.Log("Deduction is currently " + collisionAmt);
-                // Since collisionAmt cancels, volume is 0.1 for any nonzero energy; at exactly
-                // zero energy this divides 0 by 0.
-                particle.GetComponent<AudioSource>().volume = collisionAmt/(collisionAmt*10);
+                // Since collisionAmt cancels, volume is 0.1 for any nonzero energy, and 0 at zero
+                // energy.
+                particle.GetComponent<AudioSource>().volume = collisionAmt > 0f ? collisionAmt/(collisionAmt*10) : 0f;
             }
         }
         else if(collision.gameObject.tag == "Energy")

@@ -230,10 +230,10 @@ public class TerrainInteractionManager : MonoBehaviour {
                     // below still apply.
                     if(!info.customCurve) {
                         if(bank.changeFriction) {
-                            // Normal curves apply only on banks without drift curves while not
-                            // drifting, and drift curves only on drift banks while drifting. The
-                            // other two combinations leave the wheel unchanged.
-                            if(!bank.changeFrictionDrift && !input.drift) {
+                            // Normal curves apply while not drifting, and drift curves only on
+                            // drift banks while drifting. A bank without drift curves leaves a
+                            // drifting wheel unchanged.
+                            if(!input.drift) {
                                 int idx = car.throttleWheels.Find(a => a.throttleWheel.name == wheel.name).idx;
                                 info.nonNormalCurve = true;
                                 info.driftCustom = false;

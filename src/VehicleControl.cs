@@ -369,23 +369,19 @@ public class VehicleControl : MonoBehaviour
     {
         if (tractionControl)
         {
+            tcActive = false;
             foreach (CarWheel wheel in wheels)
             {
                 WheelHit hit;
                 wheel.collider.GetGroundHit(out hit);
 
-                // tcActive is written by each wheel in turn, so it ends up reflecting only the
-                // last wheel. A slipping wheel has its drive cut and a brake of 0.75 ×
-                // maxBrakeTorque × |sideways slip| + 1 applied.
+                // tcActive is set when any wheel slips. A slipping wheel has its drive cut and a
+                // brake of 0.75 × maxBrakeTorque × |sideways slip| + 1 applied.
                 if (hit.sidewaysSlip > tractionControlSlipLimit || hit.forwardSlip > tractionControlSlipLimit)
                 {
                     tcActive = true;
                     wheel.collider.motorTorque = 0;
                     wheel.collider.brakeTorque = maxBrakeTorque * 0.75f * Mathf.Abs(hit.sidewaysSlip) + 1;
-                }
-                else
-                {
-                    tcActive = false;
                 }
             }
         }
@@ -398,10 +394,9 @@ public class VehicleControl : MonoBehaviour
         {
             foreach (WheelData wheelData in m_wheelDatas)
             {
-                // The timer advances once per wheel each frame, so a four-wheel car reaches
-                // slipTime four times faster than the field's value suggests.
+                // Each wheel adds its share, so the timer advances by deltaTime per frame.
                 if ((Mathf.Abs(steerInput) > 0.5f) && (throttle > 0.8f) && (!handBraking) && (m_currentSpeed < 35) && (!inDrift))
-                    timer += Time.deltaTime;
+                    timer += Time.deltaTime / m_wheelDatas.Length;
                 else
                 {
                     if ((!inDrift) && (!handBraking))
@@ -460,10 +455,9 @@ public class VehicleControl : MonoBehaviour
                     }
                     else
                     {
-                        steerPressTimer += Time.deltaTime;
+                        steerPressTimer += Time.deltaTime / m_wheelDatas.Length;
                         // Steer and throttle count as held for 2 s after release, so a drift isn't
-                        // dropped during short input gaps. These timers also advance once per
-                        // wheel each frame.
+                        // dropped during short input gaps. Each wheel adds its share of the frame.
                         if (steerPressTimer >= 2f)
                         {
                             steerPressed = false;
@@ -478,7 +472,7 @@ public class VehicleControl : MonoBehaviour
                     }
                     else
                     {
-                        throttlePressTimer += Time.deltaTime;
+                        throttlePressTimer += Time.deltaTime / m_wheelDatas.Length;
                         if (throttlePressTimer >= 2f)
                         {
                             throttlePressed = false;
@@ -734,13 +728,12 @@ public class VehicleControl : MonoBehaviour
             // assigned to it is replaced.
             brake = Mathf.Clamp01(brake);
 
-            // The nested loop runs every wheel against every WheelData, so each wheel has its
-            // friction set once per entry, and the last entry's slip values win. Handbrake
-            // friction therefore comes from the last wheel's stored curves.
+            // Each wheel is set from its own WheelData entry.
             foreach (CarWheel wheel in wheels)
             {
                 foreach (WheelData wheelData in m_wheelDatas)
                 {
+                    if (wheelData.wheel != wheel) continue;
                     // Activates the handbrake
                     if (HandBrake)
                     {
@@ -776,9 +769,7 @@ public class VehicleControl : MonoBehaviour
                     //Addinal Engine brake when there's no throttle or brake input so we dont drift on the spot
                     if (Mathf.Abs(throttle) < 0.1f && !HandBrake && !inDrift && !inSpinout)
                     {
-                        // With throttle under 0.1 this applies 5 % of maxBrakeTorque, but the
-                        // reverse branch below sets brakeTorque to 0 whenever throttle is not
-                        // negative, which cancels it.
+                        // With throttle under 0.1 this applies 5 % of maxBrakeTorque.
                         wheel.collider.brakeTorque = maxBrakeTorque * 0.05f;
                         if (wheel.motor)
                             wheel.collider.motorTorque = 0;
@@ -798,7 +789,7 @@ public class VehicleControl : MonoBehaviour
                     else
                     {
                         brake = 0f;
-                        if (!HandBrake)
+                        if (!HandBrake && Mathf.Abs(throttle) >= 0.1f)
                             wheel.collider.brakeTorque = 0;
                     }
                 }
@@ -819,7 +810,7 @@ public class VehicleControl : MonoBehaviour
         if (Transmission == GearBox.Auto)
         {
             // Auto Shift Up
-            if ((m_currentGear < Gears - 1) && (!Shifting) && (m_currentSpeed >= privateGearRatio[m_currentGear + 1]) && (wheels[2].collider.rpm >= 0))
+            if ((m_currentGear < Gears - 1) && (!Shifting) && (m_currentSpeed >= privateGearRatio[m_currentGear + 1]) && (wheels[Mathf.Min(2, wheels.Length - 1)].collider.rpm >= 0))
             {
                 // The coroutine is started by its string name, so renaming ShiftToAppropriateGear
                 // breaks shifting without a compile error.
@@ -1033,7 +1024,7 @@ public class VehicleControl : MonoBehaviour
                 wheelCol.GetComponent<WheelCollider>().radius = tireRend.bounds.size.y / 2 / transform.localScale.y;
             }
 
-            if (!wheel.tireObj.GetComponentInChildren<MeshRenderer>())
+            if (wheel.tireObj.GetComponent<MeshRenderer>())
                 wheelCol.GetComponent<WheelCollider>().radius = wheel.tireObj.GetComponent<MeshRenderer>().bounds.size.y / 2 / transform.localScale.y;
         }
     }
@@ -1113,9 +1104,9 @@ public class VehicleControl : MonoBehaviour
 
             //error checking (if a wheel doesnt have a collider. Although, if you made this far, you probably already know)
             if (wheels[i].collider == null)
-                Debug.LogError("One of the wheel elements is missing a wheel collider. Specifically, the object: " + wheels[i].collider.gameObject.name);
+                Debug.LogError("One of the wheel elements is missing a wheel collider. Specifically, element " + i);
             if (wheels[i].tireObj == null)
-                Debug.LogError("One of the wheel elements is missing a wheel object. Specifically, the object: " + wheels[i].tireObj.gameObject.name);
+                Debug.LogError("One of the wheel elements is missing a wheel object. Specifically, element " + i);
         }
 
         //For each wheel data in the class, assign the slip variable the forward and sideways friction of the wheel. 

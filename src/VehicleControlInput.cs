@@ -28,7 +28,8 @@ public class VehicleControlInput : MonoBehaviour
         car = GetComponent<VehicleControl>();
     }
 
-    private void FixedUpdate()
+    // Keys are read every frame, so a key-down press is seen exactly once.
+    private void Update()
     {
         if (ControlType == Controls.Keyboard)
         {
@@ -48,8 +49,8 @@ public class VehicleControlInput : MonoBehaviour
         bool flip = Input.GetKeyDown(FlipKey);
         bool Repair = Input.GetKey(RepairKey);
         if (flip) { car.FlipCar(); }
-        // Repair runs every physics step with the key state, so holding the key keeps pulling the
-        // dents back.
+        // Repair runs every frame with the key state, so holding the key keeps pulling the dents
+        // back.
         if (damageController != null) { damageController.Repair(Repair); }
 
         bool upShift = Input.GetKeyDown(upKey);

@@ -60,14 +60,13 @@ public class VehicleDamageController : MonoBehaviour
         {
             for (int i = 0; i < other.contacts.Length; i++)
             {
-                // Every pass of this loop uses the first contact, so a collision with n contacts
-                // applies the same dent n times.
-                Vector3 point = other.contacts[0].point;
+                // Each contact point dents the mesh at that point.
+                Vector3 point = other.contacts[i].point;
                 Vector3 force = other.impulse / Time.fixedDeltaTime;
                 Vector3 relPoint = transform.position - point;
                 // Damage scales with how much the contact normal points toward the car's centre,
                 // and it goes negative when the normal points away.
-                float rawDamage = (force.magnitude / 10000) * Vector3.Dot(other.contacts[0].normal, relPoint.normalized);
+                float rawDamage = (force.magnitude / 10000) * Vector3.Dot(other.contacts[i].normal, relPoint.normalized);
                 this.OnMeshForce(point, Mathf.Clamp01(rawDamage / Strength));
 
                 // Smoke needs a force of at least Strength*10000 newtons; with Strength 50 that is

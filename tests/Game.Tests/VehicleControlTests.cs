@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using StandIn;
 using UnityEngine;
 using Xunit;
@@ -132,6 +133,63 @@ public class VehicleControlTests
         Assert.True(control.m_currentGear >= 1);
         Assert.True(control.m_engineRPM > control.EngineOptions.IdleRPM);
         Assert.True(control.transform.Find("engineSound").GetComponent<AudioSource>().pitch > idlePitch);
+
+        // A two-wheeler shifts up by speed too.
+        Build(() => control.wheels = control.wheels.Skip(2).ToArray());
+        Host.SetAxis("Vertical", 1f);
+        car.GetComponent<Rigidbody>().velocity = car.transform.forward * 15f;
+        Host.Run(0.5f);
+        Assert.True(control.m_currentGear >= 1);
+    }
+
+    [Fact]
+    public void TractionControlAndHandbrakeReadEveryWheel()
+    {
+        // Each wheel has a sideways grip of its own.
+        Build(() =>
+        {
+            control.CarHandlingType = VehicleControl.Handling.Custom;
+            control.tractionControl = true;
+            for (int i = 0; i < 4; i++)
+                control.wheels[i].collider.sidewaysFriction = new WheelFrictionCurve { extremumSlip = 0.2f, stiffness = i + 1f };
+        });
+        // Steered front wheels slip while the rear ones grip, so the driven wheels get no torque.
+        Host.SetAxis("Vertical", 1f);
+        Host.SetAxis("Horizontal", -1f);
+        car.GetComponent<Rigidbody>().velocity = car.transform.forward * 10f;
+        Host.Step(2);
+        Assert.Equal(0f, Motor(2));
+        Host.SetAxis("Horizontal", 0f);
+
+        Host.SetButton("Jump", true);
+        Host.Step(2);
+        Host.SetButton("Jump", false);
+        Host.Step(2);
+        Assert.Equal(new[] { 1f, 2f, 3f, 4f }, control.wheels.Select(w => w.collider.sidewaysFriction.stiffness));
+    }
+
+    [Fact]
+    public void GeneratedWheelCollidersTakeTheirRadiusFromTheTire()
+    {
+        Host.Reset();
+        VehicleControl kit = null;
+        Host.Build(() =>
+        {
+            // Set up in the editor, so it is not running.
+            GameObject go = RaceScene.Make("Kit");
+            kit = go.AddComponent<VehicleControl>();
+            kit.enabled = false;
+            GameObject own = RaceScene.Make("OwnTire", go);
+            own.transform.localScale = Vector3.one * 0.7f;
+            own.AddComponent<MeshRenderer>();
+            GameObject mesh = RaceScene.Make("Mesh", RaceScene.Make("NestedTire", go));
+            mesh.transform.localScale = Vector3.one * 0.6f;
+            mesh.AddComponent<MeshRenderer>();
+            kit.wheels = new[] { new CarWheel { tireObj = own.transform }, new CarWheel { tireObj = mesh.transform.parent } };
+        });
+        typeof(VehicleControl).GetMethod("MakeColliders", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(kit, null);
+        Assert.Equal(0.35f, kit.wheels[0].collider.radius, 3);
+        Assert.Equal(0.3f, kit.wheels[1].collider.radius, 3);
     }
 
     [Fact]
@@ -168,6 +226,22 @@ public class VehicleControlTests
         Host.Press(KeyCode.Backspace);
         Host.Run(1f);
         Assert.True(filter.mesh.vertices[0].z > dented.z);
+        Host.Release(KeyCode.Backspace);
+
+        // A hit reported at two points dents the shell at both: the nose and the left rear corner.
+        Vector3[] before = filter.mesh.vertices;
+        Collision hit = new Collision
+        {
+            impulse = new Vector3(0f, 0f, -20000f),
+            contacts = new[]
+            {
+                new ContactPoint { point = car.transform.TransformPoint(new Vector3(0f, 1f, 2f)), normal = -car.transform.forward },
+                new ContactPoint { point = car.transform.TransformPoint(new Vector3(-0.8f, 1f, -1.8f)), normal = (car.transform.right + car.transform.forward).normalized }
+            }
+        };
+        typeof(VehicleDamageController).GetMethod("OnCollisionEnter", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(car.GetComponent<VehicleDamageController>(), new object[] { hit });
+        Assert.NotEqual(before[0], filter.mesh.vertices[0]);
+        Assert.NotEqual(before[2], filter.mesh.vertices[2]);
     }
 
     [Fact]

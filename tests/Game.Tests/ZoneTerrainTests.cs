@@ -149,8 +149,9 @@ public class ZoneTerrainTests
         WheelFrictionCurve custom = new WheelFrictionCurve { stiffness = 0.05f };
         wheel.throttleWheel.sidewaysFriction = custom;
         Host.Step(2);
-        // Off the drift, a drift bank leaves the wheels as they are.
+        // Off the drift, a drift bank gives its normal curves back; a custom wheel keeps its own.
         Assert.Equal(0.05f, controller.throttleWheels[2].throttleWheel.sidewaysFriction.stiffness);
-        Assert.Equal(0.2f, controller.throttleWheels[3].throttleWheel.sidewaysFriction.stiffness);
+        Assert.Equal(0.4f, controller.throttleWheels[3].throttleWheel.sidewaysFriction.stiffness);
+        Assert.False(controller.throttleWheels[3].driftCustom);
     }
 }
