@@ -221,10 +221,6 @@ public class ArmorManager : MonoBehaviour {
             {
                 w.brakeTorque = 0;
             }
-        }
-
-        if (parent.GetComponent<InputManager>())
-        {
             parent.GetComponent<InputManager>().brake = false;
         }
 		ActivateBodyFromParent(parent);

@@ -376,9 +376,7 @@ public class CarEngine : MonoBehaviour {
 		error = AIVehicleMath.GetCrossTrackError(startPrediction, currentNodeWayPoint.node.position, nextNodeTwo.node.position);
 		// This uses the same wrap rule for the second look-ahead. Node 0 at the segment's end is
 		// replaced by 1, so the midpoint stays ahead of the car; at its start it stays 0.
-		if(nextNode == nodes[0]){
-			localFutureHeader = (nextNode.progressPoint + nextNodeThree.progressPoint)/2;
-		} else if(nextNodeThree == nodes[0]){
+		if(nextNodeThree == nodes[0]){
 			localFutureHeader = (nextNode.progressPoint + 1)/2;
 		} else {
 			localFutureHeader = (nextNode.progressPoint + nextNodeThree.progressPoint)/ 2;

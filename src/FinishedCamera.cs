@@ -164,7 +164,6 @@ public class FinishedCamera : MonoBehaviour
     {
         // This is to determine which spot goes to spot where both vehicles (if in spectate mode) end up here
         float distance = Mathf.Infinity;
-        GameObject gameObject = new GameObject();
         // With no spot the camera stays under its current parent.
         Transform bestTarget = transform.parent;
 
@@ -179,7 +178,6 @@ public class FinishedCamera : MonoBehaviour
                 bestTarget = transform;
             }
         }
-        Destroy(gameObject);
         return bestTarget;
     }
 }

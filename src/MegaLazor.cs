@@ -125,8 +125,6 @@ public class MegaLazor : AbilityGenerator
                     foreach (LineRenderer o in SideLazors)
                     {
                         Vector3 p = o.transform.TransformDirection(Vector3.forward);
-                        Vector3 dir = o.GetPosition(o.positionCount - 1) - o.GetPosition(0);
-                        float maxDistance = dir.magnitude;
 
                         // Runs every frame while fireLock holds, so each enemy struck by a side
                         // beam takes smallLazorDamage per frame for the whole five-second window.
@@ -258,8 +256,6 @@ public class MegaLazor : AbilityGenerator
                     typeFired = laserType.large;
 
                     Vector3 p2 = MainLazor.transform.TransformDirection(Vector3.forward);
-                    Vector3 dir = MainLazor.GetPosition(MainLazor.positionCount - 1) - MainLazor.GetPosition(0);
-                    float maxDistance = dir.magnitude;
 
                     var hits = Physics.CapsuleCastAll(exitPoint.position, MainLazor.transform.TransformPoint(MainLazor.GetPosition(MainLazor.positionCount - 1)), MainLazor.endWidth, transform.root.transform.forward, 0, -1, QueryTriggerInteraction.Ignore);
 
