@@ -11,6 +11,8 @@ public class BoosterZone : MonoBehaviour
     public GameObject AICar;
 
     public float duration = 7f;
+    // The running boost of each car, so entering again starts its time over.
+    Dictionary<Transform, IEnumerator> boosts = new Dictionary<Transform, IEnumerator>();
 
     void Start()
     {
@@ -21,7 +23,9 @@ public class BoosterZone : MonoBehaviour
         if (other.tag == "AI") {
             // The tagged collider is a child, so the InputManager is looked up on its parent
             // transform.
-            StartCoroutine(Boosting(duration, other.transform.parent));
+            if (boosts.ContainsKey(other.transform.parent)) StopCoroutine(boosts[other.transform.parent]);
+            boosts[other.transform.parent] = Boosting(duration, other.transform.parent);
+            StartCoroutine(boosts[other.transform.parent]);
         }
     }
 
