@@ -679,8 +679,8 @@ public class VehicleControl : MonoBehaviour
                     wheel.collider.steerAngle = steerAngle;
                 }
 
-                // This check runs once per airborne wheel, so the stunt torque is added up to once
-                // for each wheel off the ground in a frame.
+                // This check runs once per airborne wheel, so each adds its share of the stunt
+                // torque, the whole of it with every wheel off the ground.
                 if ((!wheel.collider.isGrounded) && (m_currentSpeed > 5f))
                 {
                     if (stuntAssist)
@@ -690,15 +690,15 @@ public class VehicleControl : MonoBehaviour
                             // Yaw only applies with no throttle, pitch only with no steering, and
                             // roll only when both are held. The torque scales with mass so cars of
                             // any weight turn at a similar rate.
-                            m_Rigidbody.AddTorque(transform.up * yawSpeed * m_Rigidbody.mass * Time.deltaTime * steer);
+                            m_Rigidbody.AddTorque(transform.up * yawSpeed * m_Rigidbody.mass * Time.deltaTime * steer / wheels.Length);
                         }
                         if (Mathf.Abs(steer) < 0.01f)
                         {
-                            m_Rigidbody.AddTorque(transform.right * pitchSpeed * m_Rigidbody.mass * Time.deltaTime * accel);
+                            m_Rigidbody.AddTorque(transform.right * pitchSpeed * m_Rigidbody.mass * Time.deltaTime * accel / wheels.Length);
                         }
                         if (Mathf.Abs(accel) > 0.01f && Mathf.Abs(steer) > 0.01f)
                         {
-                            m_Rigidbody.AddTorque(transform.forward * rollSpeed * m_Rigidbody.mass * Time.deltaTime * -steer);
+                            m_Rigidbody.AddTorque(transform.forward * rollSpeed * m_Rigidbody.mass * Time.deltaTime * -steer / wheels.Length);
                         }
                     }
                 }
