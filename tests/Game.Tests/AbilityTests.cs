@@ -280,7 +280,7 @@ public class AbilityTests
         ConfigurableJoint joint = Object.FindObjectsOfType<ConfigurableJoint>().Single();
         Assert.Equal(player.GetComponent<Rigidbody>(), joint.connectedBody);
         Assert.True(hook.grapplerHit.isPlaying);
-        Assert.True(player.GetComponent<Rigidbody>().velocity.magnitude > 20f);
+        Assert.True(Vector3.Dot(player.GetComponent<Rigidbody>().velocity, player.transform.forward) > 20f);
 
         Host.Release(KeyCode.E);
         Host.Step(2);
