@@ -157,13 +157,13 @@ public class CarAIEngine : MonoBehaviour
 
         Debug.Log("CTE is " + CTE);
 
-        float _;
+        float nearestProgress;
         // The parameter of the closest spline point is used to measure the car's true distance
         // from the spline.
-        pathObject.spline.FindNearestPointTo(transform.position, out _, 100f);
+        pathObject.spline.FindNearestPointTo(transform.position, out nearestProgress, 100f);
 
-        Vector3 mario = pathObject.spline.GetPoint(_);
-        float distance = Vector3.Distance(transform.position, mario);
+        Vector3 nearestPoint = pathObject.spline.GetPoint(nearestProgress);
+        float distance = Vector3.Distance(transform.position, nearestPoint);
 
         // Brakes only when off line by more than 30, faster than 15 and over 40 units from the
         // spline; otherwise falls through to the coasting check.
