@@ -181,15 +181,15 @@ public class CarEngine : MonoBehaviour {
 
     IEnumerator WayPointRecoveryCheck(){
     	WayPointRecoveryLock = true;
-    	float wtf = 0f;
+    	float closestProgressPoint = 0f;
     	yield return new WaitForSeconds(0.25f);
-    	// wtf receives the car's nearest spline parameter. Once that passes the current node's
-    	// progressPoint, the node advances. On the last node it wraps to 0. Node 0 is not advanced
-    	// by this check.
-    	GetComponent<WayPointManager>().path.GetComponent<Path>().spline.FindNearestPointTo(this.transform.position, out wtf, 100f);
-    	if(wtf > nodes[currentNode].progressPoint && currentNode > 0 && currentNode < nodes.Count - 1){
+    	// closestProgressPoint receives the car's nearest spline parameter. Once that passes the
+    	// current node's progressPoint, the node advances. On the last node it wraps to 0. Node 0
+    	// is not advanced by this check.
+    	GetComponent<WayPointManager>().path.GetComponent<Path>().spline.FindNearestPointTo(this.transform.position, out closestProgressPoint, 100f);
+    	if(closestProgressPoint > nodes[currentNode].progressPoint && currentNode > 0 && currentNode < nodes.Count - 1){
     		GetComponent<WayPointManager>().currentNode += 1;
-    	} else if(wtf > nodes[currentNode].progressPoint && currentNode == nodes.Count - 1){
+    	} else if(closestProgressPoint > nodes[currentNode].progressPoint && currentNode == nodes.Count - 1){
     		GetComponent<WayPointManager>().currentNode = 0;
     	}
     	WayPointRecoveryLock = false;
@@ -211,9 +211,9 @@ public class CarEngine : MonoBehaviour {
 
 		// Both accumulators start at zero on every call, so steering and reversing only reflect
 		// the rays cast this tick.
-		float avoiding_ = 0;
+		float avoidSteer = 0;
 		avoiding = false;
-		float reversing_ = 0;
+		float terrainHits = 0;
 		startOfRay += (transform.right * frontSideSensorPosition);
 		// The angled ray is cast only when the straight ray on the same side hits nothing, so each
 		// side adds at most one of ±1 or ±0.5.
@@ -221,19 +221,19 @@ public class CarEngine : MonoBehaviour {
 			if(!hit.collider.CompareTag("Terrain") && !hit.collider.CompareTag("Waypoint") && !hit.collider.CompareTag("Zone")){
 				Debug.DrawLine(startOfRay, hit.point, Color.blue);
 				avoiding = true;
-				avoiding_--;
+				avoidSteer--;
 			} else if(hit.collider.CompareTag("Terrain") || hit.collider.CompareTag("TrackBarrier")){
 				reversing = true;
-				reversing_++;
+				terrainHits++;
 			}
 		}else if (Physics.Raycast(startOfRay, Quaternion.AngleAxis(frontSensorAngle, transform.up) * transform.forward, out hit, sensorLength)){
 			if(!hit.collider.CompareTag("Terrain") && !hit.collider.CompareTag("Waypoint") && !hit.collider.CompareTag("Zone")){
 				Debug.DrawLine(startOfRay, hit.point, Color.blue);
 				avoiding = true;
-				avoiding_ -= 0.5f;
+				avoidSteer -= 0.5f;
 			}else if(hit.collider.CompareTag("Terrain") || hit.collider.CompareTag("TrackBarrier")){
 				reversing = true;
-				reversing_++;
+				terrainHits++;
 			}
 		}	
 
@@ -244,49 +244,49 @@ public class CarEngine : MonoBehaviour {
 			if(!hit.collider.CompareTag("Terrain") && !hit.collider.CompareTag("Waypoint") && !hit.collider.CompareTag("Zone")){
 				Debug.DrawLine(startOfRay, hit.point, Color.blue);
 				avoiding = true;
-				avoiding_++;
+				avoidSteer++;
 			} else if(hit.collider.CompareTag("Terrain") || hit.collider.CompareTag("TrackBarrier")){
 				reversing = true;
-				reversing_++;
+				terrainHits++;
 			}
 		} else if(Physics.Raycast(startOfRay, Quaternion.AngleAxis(-frontSensorAngle, transform.up) * transform.forward, out hit, sensorLength)){
 			if(!hit.collider.CompareTag("Terrain") && !hit.collider.CompareTag("Waypoint") && !hit.collider.CompareTag("Zone")){
 				Debug.DrawLine(startOfRay, hit.point, Color.blue);
 				avoiding = true;
-				avoiding_ += 0.5f;
+				avoidSteer += 0.5f;
 			} else if(hit.collider.CompareTag("Terrain") || hit.collider.CompareTag("TrackBarrier")){
 				reversing = true;
-				reversing_++;
+				terrainHits++;
 			}
 		}
 		// This runs when the sides produced no net steer. That happens when nothing was hit, and
 		// also when both sides hit equally (-1 + 1 = 0). The sign of the hit normal's x then picks
 		// a full-lock direction.
-		if(avoiding_ == 0 && Physics.Raycast(startOfRay, transform.forward, out hit, sensorLength)){
+		if(avoidSteer == 0 && Physics.Raycast(startOfRay, transform.forward, out hit, sensorLength)){
 			if(!hit.collider.CompareTag("Terrain") && !hit.collider.CompareTag("Waypoint") && !hit.collider.CompareTag("Zone")){
 				Debug.DrawLine(startOfRay, hit.point, Color.blue);
 				avoiding = true;
 				if(hit.normal.x < 0){
-					avoiding_ = -1f;
+					avoidSteer = -1f;
 				} else {
-					avoiding_ = 1f;
+					avoidSteer = 1f;
 				}
 			} else if(hit.collider.CompareTag("Terrain") || hit.collider.CompareTag("TrackBarrier")){
 				reversing = true;
-				reversing_++;
+				terrainHits++;
 			}
 		}
 
 		// reversing is set on any terrain hit but cleared only here, when no ray on this tick
 		// reported terrain.
-		if(reversing_ == 0){
+		if(terrainHits == 0){
 			reversing = false;
 		}
 		// Sensor steering is written straight to the input. ApplySteer returns early while
 		// avoiding, so this value stands for the tick.
 		if(avoiding){
-			targetSteerAngle = avoiding_;
-			im.steer = avoiding_;
+			targetSteerAngle = avoidSteer;
+			im.steer = avoidSteer;
 		}
 		
 	}
@@ -508,47 +508,47 @@ public class CarEngine : MonoBehaviour {
 		WayPointManager[] currentWayPoints = FindObjectsOfType<WayPointManager>();
 		bool rangedThreatCheck = false;
 		float rangedThreatOffset = 0f;
-		float distanceFromThreatCenter = 0f;
+		float threatSplineProgress = 0f;
 		Vector3 progressPointOnThreatSpline = Vector3.zero;
-		float distanceFromMyPositionToThreat = 0f;
-		float distanceFromMyProgressPointToThreatProgressPoint = 0f;
+		float threatDistanceFromPath = 0f;
+		float myDistanceFromPath = 0f;
 		float distanceBetweenMeAndThreat = 0f;
-		float myThreatProgress = 0f;
-		float myProgress = 0f;
+		float threatProgress = 0f;
+		float mySplineProgress = 0f;
 		Vector3 progressPointOnMySpline = Vector3.zero;
 		WayPointManager threat = null;
 		if(difficulty == DifficultyMode.Standard || difficulty == DifficultyMode.Aggressive){
 			//Find nearby threats
-			foreach(WayPointManager player in currentWayPoints){
+			foreach(WayPointManager racer in currentWayPoints){
 				rangedThreatCheck = false;
-				if(player != GetComponent<WayPointManager>()){
+				if(racer != GetComponent<WayPointManager>()){
 					// Progress is scaled to percent of the lap. For example, 0.52 against 0.47
 					// gives an offset of 5, meaning that opponent is ahead.
-					rangedThreatOffset = ((player.overallProgress - GetComponent<WayPointManager>().overallProgress) * 100);
+					rangedThreatOffset = ((racer.overallProgress - GetComponent<WayPointManager>().overallProgress) * 100);
 					//Regardless of range I need to know where my opponent is on my path to see where I am at on theirs.
-					distanceFromThreatCenter = 0f;
-					progressPointOnThreatSpline = player.path.GetComponent<Path>().spline.FindNearestPointTo(player.transform.position, out distanceFromThreatCenter, 100f);
-					distanceFromMyPositionToThreat = Vector3.Distance(player.transform.position, progressPointOnThreatSpline);
-					distanceFromMyProgressPointToThreatProgressPoint = 0f;
-					distanceBetweenMeAndThreat = Vector3.Distance(player.transform.position, this.transform.position);
-					myThreatProgress = player.overallProgress * 100;
-					myProgress = 0f;
-					progressPointOnMySpline = GetComponent<WayPointManager>().path.GetComponent<Path>().spline.FindNearestPointTo(this.transform.position, out myProgress, 100f);
-					distanceFromMyProgressPointToThreatProgressPoint = Vector3.Distance(this.transform.position, progressPointOnMySpline);
-					Debug.Log(this.transform.name + " range check vs " + player.transform.name + " " + rangedThreatOffset);
+					threatSplineProgress = 0f;
+					progressPointOnThreatSpline = racer.path.GetComponent<Path>().spline.FindNearestPointTo(racer.transform.position, out threatSplineProgress, 100f);
+					threatDistanceFromPath = Vector3.Distance(racer.transform.position, progressPointOnThreatSpline);
+					myDistanceFromPath = 0f;
+					distanceBetweenMeAndThreat = Vector3.Distance(racer.transform.position, this.transform.position);
+					threatProgress = racer.overallProgress * 100;
+					mySplineProgress = 0f;
+					progressPointOnMySpline = GetComponent<WayPointManager>().path.GetComponent<Path>().spline.FindNearestPointTo(this.transform.position, out mySplineProgress, 100f);
+					myDistanceFromPath = Vector3.Distance(this.transform.position, progressPointOnMySpline);
+					Debug.Log(this.transform.name + " range check vs " + racer.transform.name + " " + rangedThreatOffset);
 					// Opponents with no armor left are skipped as targets.
-					if(player.GetComponentInChildren<ArmorManager>().GetCurrentPoints() <= 0){
+					if(racer.GetComponentInChildren<ArmorManager>().GetCurrentPoints() <= 0){
 						continue;
 					}
 					// Aggressive mode needs both cars near their own racing lines and within
 					// maxTargetingRange. Standard mode instead picks an opponent 0–10 percent
 					// ahead, and only while not already boosting.
-					if(difficulty == DifficultyMode.Aggressive && distanceFromMyPositionToThreat < player.pathThreshold && distanceFromMyProgressPointToThreatProgressPoint < GetComponent<WayPointManager>().pathThreshold && distanceBetweenMeAndThreat < maxTargetingRange){
-						threat = player;
+					if(difficulty == DifficultyMode.Aggressive && threatDistanceFromPath < racer.pathThreshold && myDistanceFromPath < GetComponent<WayPointManager>().pathThreshold && distanceBetweenMeAndThreat < maxTargetingRange){
+						threat = racer;
 						rangedThreatCheck = true;
 						break;
-					}else if(difficulty == DifficultyMode.Standard && rangedThreatOffset >= 0 && rangedThreatOffset <= 10 && Math.Abs(myThreatProgress) > 5 && path && !boostingLock){
-						threat = player;
+					}else if(difficulty == DifficultyMode.Standard && rangedThreatOffset >= 0 && rangedThreatOffset <= 10 && Math.Abs(threatProgress) > 5 && path && !boostingLock){
+						threat = racer;
 						rangedThreatCheck = true;
 						break;
 					}
@@ -787,9 +787,9 @@ public class CarEngine : MonoBehaviour {
 
 		// This applies v² = u² + 2as with the measured acceleration. For example, u 10, a 2 and s
 		// 25 give √200 ≈ 14.1. If strong braking makes the root negative, the result is NaN.
-		float slopeStuff = Mathf.Sqrt((Mathf.Pow((currVelocity), 2)) + (2 * deltaVelocity * distanceToTarget));
+		float idealSpeed = Mathf.Sqrt((Mathf.Pow((currVelocity), 2)) + (2 * deltaVelocity * distanceToTarget));
 
-		return slopeStuff;
+		return idealSpeed;
 
 	}
 
