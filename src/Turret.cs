@@ -48,11 +48,11 @@ public class Turret : MonoBehaviour
 
         // Only objects tagged "Player" or "AI" are candidates; with none present the target stays
         // null and the turret returns to rest.
-        GameObject[] playerLock = GameObject.FindGameObjectsWithTag("Player");
-        GameObject[] enmyLock = GameObject.FindGameObjectsWithTag("AI");
+        GameObject[] players = GameObject.FindGameObjectsWithTag("Player");
+        GameObject[] enemies = GameObject.FindGameObjectsWithTag("AI");
         List<GameObject> allOpponents = new List<GameObject>();
-        allOpponents.AddRange(playerLock);
-        allOpponents.AddRange(enmyLock);
+        allOpponents.AddRange(players);
+        allOpponents.AddRange(enemies);
 
 
         float shortestDistance = Mathf.Infinity; // default shortest distance open to alterations
@@ -125,13 +125,13 @@ public class Turret : MonoBehaviour
 
         if (path)
         {
-            float _; // spline parameter of the nearest point on the path
+            float pathProgress; // spline parameter of the nearest point on the path
             // Nearest spline point is searched using 100 as its last argument; the parameter found
             // is reused on the next line.
-            path.spline.FindNearestPointTo(target.position, out _, 100f);
+            path.spline.FindNearestPointTo(target.position, out pathProgress, 100f);
             // Within pathThreshold of the path the car counts as on the track, so no shot is taken
             // and the announcer counters reset.
-            if (path && Vector3.Distance(target.position, path.spline.GetPoint(_)) <= pathThreshold) // target is on the path, hold fire.
+            if (path && Vector3.Distance(target.position, path.spline.GetPoint(pathProgress)) <= pathThreshold) // target is on the path, hold fire.
             {
 
                 returnPlayed = true;
@@ -202,7 +202,7 @@ public class Turret : MonoBehaviour
         // Each barrel's parent must hold "Muzzle" and "BarrelFlash" children plus an Animation
         // component.
         Transform muzzle = barrelPoint.parent.Find("Muzzle").transform;
-        GameObject gObject = (GameObject)Instantiate(projectile, muzzle.position, muzzle.rotation);
+        GameObject gObject = Instantiate(projectile, muzzle.position, muzzle.rotation);
         Projectile projectileData = gObject.GetComponent<Projectile>();
 
         if (gObject != null)
@@ -220,11 +220,11 @@ public class Turret : MonoBehaviour
         if (collision.transform.GetComponentInChildren<ArmorManager>()) // if its a vehicle, and armor is equiped
         {
             PointReservoir vehicleArmor = collision.transform.Find("Armor").GetComponent<PointReservoir>();
-            float towerEnergy = KineticEnergy(collision.transform.GetComponent<Rigidbody>());
+            float vehicleEnergy = KineticEnergy(collision.transform.GetComponent<Rigidbody>());
 
             // The ramming car's energy is divided by 1000 before being taken from its armor; e.g.
             // mass 2000 at speed 5 gives 25000, so 25 points.
-            vehicleArmor.takeDeduction(towerEnergy / 1000); // lose out on energy
+            vehicleArmor.takeDeduction(vehicleEnergy / 1000); // lose out on energy
         }
     }
 
