@@ -97,7 +97,7 @@ public class MegaLazor : AbilityGenerator
                 fireLock = true;
                 routineEntered++;
             }
-            float Maxium = GetComponentInParent<AbilityManager>().maximum;
+            float maximum = GetComponentInParent<AbilityManager>().maximum;
             // Used is the energy drained since charging began. For example, 100 available at press
             // and 40 left at release gives Used 60.
             float Used = availableEnergy - current;
@@ -108,7 +108,7 @@ public class MegaLazor : AbilityGenerator
                 // begin on the next frame, after the beam ends have been placed.
                 if(routineEntered == 2)
                 {
-                    StartCoroutine(FiringLazor(Maxium,current,Used));
+                    StartCoroutine(FiringLazor(maximum,current,Used));
                     routineEntered++;
                     return;
                 }
@@ -117,7 +117,7 @@ public class MegaLazor : AbilityGenerator
 
                 // This threshold must match the one in FiringLazor and in the charging branch, or
                 // the beam drawn and the beam checked for hits would differ.
-                if (Used <= .75f * Maxium)
+                if (Used <= .75f * maximum)
                 {
                     typeFired = laserType.small;
 
@@ -445,11 +445,11 @@ public class MegaLazor : AbilityGenerator
                 currentLightIntensity += speedLightIntensity;
             }
 
-            float Maxium = GetComponentInParent<AbilityManager>().maximum;
+            float maximum = GetComponentInParent<AbilityManager>().maximum;
             current = GetComponentInParent<AbilityManager>().currentAmount;
             float Used = availableEnergy - current;
 
-            if (Used <= .75f * Maxium)
+            if (Used <= .75f * maximum)
             {
 
 
@@ -460,12 +460,12 @@ public class MegaLazor : AbilityGenerator
                         o.gameObject.SetActive(true);
                         // Initial width scales with the charge fraction, e.g. Used 30 of a 75%
                         // threshold of 75 gives 0.4 × maxWidthSmall.
-                        o.startWidth = (Used/(.75f*Maxium))*maxWidthSmall;
-                        o.endWidth = (Used / (.75f * Maxium)) * maxWidthSmall;
+                        o.startWidth = (Used/(.75f*maximum))*maxWidthSmall;
+                        o.endWidth = (Used / (.75f * maximum)) * maxWidthSmall;
                     }
                     else
                     {
-                        float zed = o.GetPosition(2).z + speed;
+                        float newZ = o.GetPosition(2).z + speed;
 
                         Debug.Log("We are checking " + o.transform.InverseTransformPoint(endContainerPoint.position) + " to " + o.GetPosition(2));
                         // The side beam tip grows by speed each frame but is held at the end
@@ -480,7 +480,7 @@ public class MegaLazor : AbilityGenerator
                         }
                         else if (o.GetPosition(2).z - o.transform.InverseTransformPoint(endContainerPoint.position).z < 0)
                         {
-                            Vector3 newPosition = new Vector3(0, 0, zed);
+                            Vector3 newPosition = new Vector3(0, 0, newZ);
 
                             o.SetPosition(2, newPosition);
                             o.SetPosition(1, newPosition / 2);
