@@ -62,9 +62,6 @@ public class AIAbilityBehavior : MonoBehaviour
         {
             driven2Target = true;
 
-            ArmorManager targetArmor = GetComponentInChildren<ArmorManager>();
-            ArmorManager playerArmor = target.root.transform.GetComponentInChildren<ArmorManager>();
-
             float distance = Vector3.Distance(transform.position, target.transform.position);
 
             switch (type)
@@ -124,7 +121,7 @@ public class AIAbilityBehavior : MonoBehaviour
         {
             // Boost is held only by the branches below that ask for it.
             boost = false;
-            CarController inputtarget = target.GetComponent<CarController>();
+            CarController targetCar = target.GetComponent<CarController>();
             CarController self = this.GetComponent<CarController>();
             Vector3 ownCarDir = transform.forward;
             float distToTarget = Vector3.Distance(transform.position, target.transform.position);
@@ -137,7 +134,7 @@ public class AIAbilityBehavior : MonoBehaviour
             {
                 // Inside range, the AI matches the target's speed: it keeps full throttle if
                 // slower and coasts if faster.
-                if (self.currSpeed <= inputtarget.currSpeed)
+                if (self.currSpeed <= targetCar.currSpeed)
                 {
                     throttle = 1;
                 }
@@ -152,11 +149,11 @@ public class AIAbilityBehavior : MonoBehaviour
             else
             {
                 im.ability = false;
-                if (self.currSpeed < inputtarget.currSpeed)
+                if (self.currSpeed < targetCar.currSpeed)
                 {
                     // Boost also requires being at top speed exactly or being out-accelerated by
                     // the target.
-                    if (armor.GetCurrentPoints() > limit && (self.currSpeed == self.topSpeed || self.acceleration < inputtarget.acceleration))
+                    if (armor.GetCurrentPoints() > limit && (self.currSpeed == self.topSpeed || self.acceleration < targetCar.acceleration))
                     {
                         throttle = 1f;
                         boost = true;
@@ -179,7 +176,7 @@ public class AIAbilityBehavior : MonoBehaviour
         {
             // Boost is held only by the branches below that ask for it.
             boost = false;
-            CarController inputtarget = target.GetComponent<CarController>();
+            CarController targetCar = target.GetComponent<CarController>();
             CarController self = this.GetComponent<CarController>();
             Vector3 ownCarDir = transform.forward;
             float distToTarget = Vector3.Distance(transform.position, target.transform.position);
@@ -191,7 +188,7 @@ public class AIAbilityBehavior : MonoBehaviour
             // and more than 15 units away.
             if (dotProduct < 0 &&  Mathf.Abs(dotProductRight) < 8 && distToTarget > 15f && self.currSpeed > 10f)
             {
-                if (self.currSpeed <= inputtarget.currSpeed)
+                if (self.currSpeed <= targetCar.currSpeed)
                 {
                     throttle = 1;
                 }
@@ -205,9 +202,9 @@ public class AIAbilityBehavior : MonoBehaviour
             else
             {
                 im.ability = false;
-                if (self.currSpeed < inputtarget.currSpeed)
+                if (self.currSpeed < targetCar.currSpeed)
                 {
-                    if (armor.GetCurrentPoints() > limit && (self.currSpeed == self.topSpeed || self.acceleration < inputtarget.acceleration))
+                    if (armor.GetCurrentPoints() > limit && (self.currSpeed == self.topSpeed || self.acceleration < targetCar.acceleration))
                     {
                         throttle = 1f;
                         boost = true;
@@ -228,7 +225,7 @@ public class AIAbilityBehavior : MonoBehaviour
         {
             // Boost is held only by the branches below that ask for it.
             boost = false;
-            CarController inputtarget = target.GetComponent<CarController>();
+            CarController targetCar = target.GetComponent<CarController>();
             CarController self = this.GetComponent<CarController>();
             Vector3 ownCarDir = transform.forward;
             float distToTarget = Vector3.Distance(transform.position, target.transform.position);
@@ -236,13 +233,13 @@ public class AIAbilityBehavior : MonoBehaviour
             float dotProduct = Vector3.Dot(relativePos, transform.forward);
             float dotProductRight = Vector3.Dot(relativePos, transform.right);
             // The angle in degrees between the car's forward and the target.
-            float rads = Vector3.Angle(transform.forward, relativePos);
+            float angleToTarget = Vector3.Angle(transform.forward, relativePos);
 
             // The ranged ability fires when the target is ahead within 5 degrees, 10 to 50 units
             // away, and the car is moving faster than 10.
-            if (dotProduct > 0 && Mathf.Abs(rads) < 5 && distToTarget < 50f && distToTarget > 10f && self.currSpeed > 10)
+            if (dotProduct > 0 && Mathf.Abs(angleToTarget) < 5 && distToTarget < 50f && distToTarget > 10f && self.currSpeed > 10)
             {
-                if (self.currSpeed <= inputtarget.currSpeed)
+                if (self.currSpeed <= targetCar.currSpeed)
                 {
                     throttle = 1;
                 }
@@ -265,11 +262,11 @@ public class AIAbilityBehavior : MonoBehaviour
                 }
 
             }
-            else if (dotProduct > 0 && Mathf.Abs(rads) >= 5 && distToTarget < 50f && self.currSpeed > 10)
+            else if (dotProduct > 0 && Mathf.Abs(angleToTarget) >= 5 && distToTarget < 50f && self.currSpeed > 10)
             {
                 im.ability = false;
 
-                if (self.currSpeed < inputtarget.currSpeed)
+                if (self.currSpeed < targetCar.currSpeed)
                 {
                     throttle = 1;
                 }
@@ -290,9 +287,9 @@ public class AIAbilityBehavior : MonoBehaviour
             else
             {
                 im.ability = false;
-                if (self.currSpeed < inputtarget.currSpeed)
+                if (self.currSpeed < targetCar.currSpeed)
                 {
-                    if (armor.GetCurrentPoints() > limit && (self.currSpeed == self.topSpeed || self.acceleration < inputtarget.acceleration))
+                    if (armor.GetCurrentPoints() > limit && (self.currSpeed == self.topSpeed || self.acceleration < targetCar.acceleration))
                     {
                         throttle = 1f;
                         boost = true;
@@ -303,7 +300,7 @@ public class AIAbilityBehavior : MonoBehaviour
                         boost = false;
                     }
                 }
-                else if (self.currSpeed > inputtarget.currSpeed)
+                else if (self.currSpeed > targetCar.currSpeed)
                 {
                     throttle = 0f;
                     boost = false;
@@ -337,7 +334,7 @@ public class AIAbilityBehavior : MonoBehaviour
    IEnumerator ArmorBump()
     {
         bumpLock = true;
-        CarController inputtarget = target.GetComponent<CarController>();
+        CarController targetCar = target.GetComponent<CarController>();
         CarController self = this.GetComponent<CarController>();
         WayPointManager wpm = this.GetComponent<WayPointManager>();
         float distToTarget = Vector3.Distance(transform.position, target.transform.position);

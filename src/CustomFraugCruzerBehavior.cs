@@ -46,7 +46,7 @@ public class CustomFraugCruzerBehavior : AIAbilityBehavior
             var x = Vector3.Dot(displacement, transform.right);
             // The angle in degrees between this car's forward and the target, for the "< 8" and
             // ">= 5" tests below.
-            var sineturn = Vector3.Angle(transform.forward, displacement);
+            var angleToTarget = Vector3.Angle(transform.forward, displacement);
 
             // If grappler is extended, pull the opponent in!
             if (hookScript.grappleActive)
@@ -83,7 +83,7 @@ public class CustomFraugCruzerBehavior : AIAbilityBehavior
             else
             {
                 // 1. If AI car is within this distance, shoot the grappler and drive
-                if (placement > 0 && Mathf.Abs(sineturn) < 8.0f && distToTarget > 10.0f && me.currSpeed > 10.0f)
+                if (placement > 0 && Mathf.Abs(angleToTarget) < 8.0f && distToTarget > 10.0f && me.currSpeed > 10.0f)
                 {
                     Debug.Log("Fraug Cruzer: Attempting to grapple");
                     // Matching speed keeps the hook in line: throttle only while not faster than
@@ -109,7 +109,7 @@ public class CustomFraugCruzerBehavior : AIAbilityBehavior
                     }
                 }
                 // 2. If AI car is within this distance, turn off the grappler and drive
-                else if (placement > 0 && Mathf.Abs(sineturn) >= 5.0f && distToTarget < 50.0f && me.currSpeed > 10.0f)
+                else if (placement > 0 && Mathf.Abs(angleToTarget) >= 5.0f && distToTarget < 50.0f && me.currSpeed > 10.0f)
                 {
                     im.ability = false;
                     // If AI has enough armor left and is slower than opponent, boost
