@@ -28,9 +28,9 @@ public class ArmorManager : MonoBehaviour {
 
     void Update()
     {
-		// coroutlock stops a new resetCar from starting every frame while points stay at zero
+		// resetLock stops a new resetCar from starting every frame while points stay at zero
 		// during the respawn delay, and destroyed stops a wreck from being handled again.
-		if(points.points <= 0 && !coroutlock && !destroyed)
+		if(points.points <= 0 && !resetLock && !destroyed)
 		{
             if(manager && !wasCheating)
             {
@@ -116,7 +116,7 @@ public class ArmorManager : MonoBehaviour {
     /// <summary>
     /// Set for the whole resetCar run and cleared only at its end.
     /// </summary>
-    bool coroutlock;
+    bool resetLock;
     Vector3 lastPoint;
     /// <summary>
     /// Set from outside; chooses the cheat penalty path, audio and UI, and is cleared after each
@@ -129,11 +129,11 @@ public class ArmorManager : MonoBehaviour {
 	/// </summary>
 	IEnumerator resetCar()
 	{
-        coroutlock = true;
-        Transform canvasCheck = null;
+        resetLock = true;
+        Transform rektUI = null;
 		if(canvas)
 		{
-			canvasCheck = canvas.GetComponent<Transform>().Find("rekt");
+			rektUI = canvas.GetComponent<Transform>().Find("rekt");
 		}
 		
 		((transform.parent.Find("DamageSmoke")).GetComponent<DamageFX>()).StartCoroutine((transform.parent.Find("DamageSmoke")).GetComponent<DamageFX>().StopAllParticleSystems(3.5f));
@@ -184,8 +184,8 @@ public class ArmorManager : MonoBehaviour {
         {
 			if(!wasCheating)
 			{
-				// canvasCheck is only set when canvas is assigned, so a player car needs canvas.
-				canvasCheck.gameObject.SetActive(true);
+				// rektUI is only set when canvas is assigned, so a player car needs canvas.
+				rektUI.gameObject.SetActive(true);
 			}
 			else
 			{
@@ -229,9 +229,9 @@ public class ArmorManager : MonoBehaviour {
 		if(parent.tag == "Player")
 		{
 			parent.GetComponent<CarController>().armorSlider.value = points.points;
-			if(canvasCheck && !wasCheating)
+			if(rektUI && !wasCheating)
 			{
-				canvasCheck.gameObject.SetActive(false);
+				rektUI.gameObject.SetActive(false);
 			}
 			else
 			{
@@ -250,7 +250,7 @@ public class ArmorManager : MonoBehaviour {
             parent.GetComponent<CarEngine>().respawned = true;
         }
 		wasCheating = false;
-		coroutlock = false;
+		resetLock = false;
 	}
 
     /// <summary>
