@@ -95,18 +95,18 @@ public class CameraStable : MonoBehaviour {
 		currentRotationAngle = Mathf.LerpAngle (currentRotationAngle, targetPosition.y + driftYAngle, usedRotationDamp * Time.deltaTime);
 		Mathf.Lerp (currentHeight, wantedHeight, heightDamping * Time.deltaTime);
 
-		float z = 0;
-		float y = 0;
+		float pitch = 0;
+		float roll = 0;
 		if (IsCar) {
 			// Cancels the parent's pitch and roll so the view stays level with the ground.
-			z = transform.parent.eulerAngles.x * -1;
-			y = transform.parent.eulerAngles.z * -1;
+			pitch = transform.parent.eulerAngles.x * -1;
+			roll = transform.parent.eulerAngles.z * -1;
 		}
 
 		Quaternion currentRotation = Quaternion.Euler (
-			z,
+			pitch,
 			currentRotationAngle,
-			y);
+			roll);
 
 		// Non-car rigs only copy the car's yaw.
 		if (!IsCar) {

@@ -168,14 +168,14 @@ public class FinishedCamera : MonoBehaviour
         Transform bestTarget = transform.parent;
 
         // Straight-line nearest spot to the car. On a tie, the first spot found is kept.
-        foreach (Transform transform in spectatorSpots)
+        foreach (Transform spot in spectatorSpots)
         {
-            float currentDistance = Vector3.Distance(transform.position, carParent.transform.position);
+            float currentDistance = Vector3.Distance(spot.position, carParent.transform.position);
 
             if (currentDistance < distance)
             {
                 distance = currentDistance;
-                bestTarget = transform;
+                bestTarget = spot;
             }
         }
         return bestTarget;
