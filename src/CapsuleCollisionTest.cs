@@ -19,12 +19,12 @@ public class CapsuleCollisionTest : MonoBehaviour
         Collider[] colliders = Physics.OverlapCapsule(point0, point1, collider.radius, ~0, QueryTriggerInteraction.Ignore);
         if (colliders.Length != 0)
         {
-            foreach(Collider coller in colliders)
+            foreach(Collider other in colliders)
             {
                 // Contacts with the race terrain are left out of the log.
-                if (coller.transform.root.name != "Race001Terrain")
+                if (other.transform.root.name != "Race001Terrain")
                 {
-                    Debug.Log("We have collided with " + coller.transform.root.name);
+                    Debug.Log("We have collided with " + other.transform.root.name);
                 }
             }
         }

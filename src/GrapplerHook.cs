@@ -212,18 +212,18 @@ public class GrapplerHook : AbilityGenerator {
             grapplerLine.SetPosition(2, grapplePointPos);
 
             var grapplePointJoint = grapplePoint.GetComponent<ConfigurableJoint>();
-            var playerRidgBody = this.transform.root.transform.GetComponent<Rigidbody>();
-            grapplePointJoint.connectedBody = playerRidgBody;
+            var playerRigidbody = this.transform.root.transform.GetComponent<Rigidbody>();
+            grapplePointJoint.connectedBody = playerRigidbody;
             grapplerHit.Play();
             var grapplePointJointLimit = grapplePointJoint.linearLimit;
             var targetDist = (grapplePoint.transform.position - this.transform.root.transform.position).magnitude;
 
-            if (playerRidgBody.velocity.magnitude < 20f)
+            if (playerRigidbody.velocity.magnitude < 20f)
             {
                 Debug.Log("Adding force now");
                 // A VelocityChange of 100 along the forward axis is applied only when this car is
                 // under 20 units per second.
-                playerRidgBody.AddForce(this.transform.root.forward * 100f, ForceMode.VelocityChange);
+                playerRigidbody.AddForce(this.transform.root.forward * 100f, ForceMode.VelocityChange);
             }
         }
         // If the hit point is an opponent car
@@ -255,23 +255,23 @@ public class GrapplerHook : AbilityGenerator {
 
             var grapplePointJoint = grapplePoint.GetComponent<ConfigurableJoint>();
             var oppGrapplePointJoint = oppGrapplePoint.GetComponent<ConfigurableJoint>();
-            var playerRidgBody = this.transform.root.transform.GetComponent<Rigidbody>();
-            var opponentRidgBody = hit.collider.transform.root.GetComponent<Rigidbody>();
-            grapplePointJoint.connectedBody = playerRidgBody;
-            oppGrapplePointJoint.connectedBody = opponentRidgBody;
+            var playerRigidbody = this.transform.root.transform.GetComponent<Rigidbody>();
+            var opponentRigidbody = hit.collider.transform.root.GetComponent<Rigidbody>();
+            grapplePointJoint.connectedBody = playerRigidbody;
+            oppGrapplePointJoint.connectedBody = opponentRigidbody;
             grapplerHit.Play();
 
-            if (playerRidgBody.velocity.magnitude < 20f)
+            if (playerRigidbody.velocity.magnitude < 20f)
             {
                 Debug.Log("Adding force now");
-                playerRidgBody.AddForce(this.transform.root.forward * 100f, ForceMode.VelocityChange);
+                playerRigidbody.AddForce(this.transform.root.forward * 100f, ForceMode.VelocityChange);
             }
 
-            if(opponentRidgBody.velocity.magnitude > 0f)
+            if(opponentRigidbody.velocity.magnitude > 0f)
             {    
                 // The opponent gets a pull toward the midpoint scaled by 0.5; a 10-unit gap adds 5
                 // units per second.
-                opponentRidgBody.AddForce((oppGrapplePoint.transform.position - opponentRidgBody.transform.position)*0.5f, ForceMode.VelocityChange);
+                opponentRigidbody.AddForce((oppGrapplePoint.transform.position - opponentRigidbody.transform.position)*0.5f, ForceMode.VelocityChange);
             }
                         
         }
