@@ -77,7 +77,7 @@ public class VehicleControl : MonoBehaviour
     float boostValue;
     [HideInInspector] public bool boosting;
     float revRate;
-    float initalDrag, clutchBoost;
+    float initialDrag, clutchBoost;
     public Engine EngineOptions = new Engine();
     public CollisionFX CrashEffects = new CollisionFX();
     public Nitro BoostControl = new Nitro();
@@ -166,7 +166,7 @@ public class VehicleControl : MonoBehaviour
         m_Rigidbody = GetComponent<Rigidbody>();
         Debug.Log("m_Rigidbody is ");
         // The starting drag is kept so dirt drag can be added on top of it and later removed.
-        initalDrag = m_Rigidbody.drag;
+        initialDrag = m_Rigidbody.drag;
 
         m_Rigidbody.angularDrag = 0.1f;
     }
@@ -234,8 +234,8 @@ public class VehicleControl : MonoBehaviour
         {
             if ((boostButton == true) && (boostLeft > 0))
             {
-                Vector3 plrAccel = m_Rigidbody.velocity;
-                if (plrAccel.magnitude > 5.0f)
+                Vector3 velocity = m_Rigidbody.velocity;
+                if (velocity.magnitude > 5.0f)
                 {
                     boosting = true;
                     boostValue = 0.8f;
@@ -328,17 +328,17 @@ public class VehicleControl : MonoBehaviour
                 if (hit.collider.transform.tag == "Dirt")
                 {
                     // Drag is rewritten for each wheel, so only the last wheel's surface counts.
-                    // With dirtResistance at 0.5, drag on dirt is initalDrag + 0.5.
-                    m_Rigidbody.drag = (initalDrag) + (1 - dirtResistance);
+                    // With dirtResistance at 0.5, drag on dirt is initialDrag + 0.5.
+                    m_Rigidbody.drag = (initialDrag) + (1 - dirtResistance);
                 }
                 else
                 {
-                    m_Rigidbody.drag = (initalDrag);
+                    m_Rigidbody.drag = (initialDrag);
                 }
             }
             else
             {
-                m_Rigidbody.drag = (initalDrag);
+                m_Rigidbody.drag = (initialDrag);
             }
         }
 
@@ -617,16 +617,16 @@ public class VehicleControl : MonoBehaviour
             {
                 if (wheel.motor)
                 {
-                    WheelHit WheelHit = new WheelHit();
-                    wheel.collider.GetGroundHit(out WheelHit);
+                    WheelHit wheelHit = new WheelHit();
+                    wheel.collider.GetGroundHit(out wheelHit);
 
                     // A driven wheel spinning above 4000 rpm, or above 2000 rpm while its forward
                     // slip is at least 0.3, gets no motor torque and a light 200 brake torque,
                     // which caps wheelspin.
-                    bool reversingWheels = (wheel.collider.rpm > 4000 || (wheel.collider.rpm > 2000 && Mathf.Abs(WheelHit.forwardSlip) >= 0.3f)) ? true : false;
+                    bool wheelSpinning = wheel.collider.rpm > 4000 || (wheel.collider.rpm > 2000 && Mathf.Abs(wheelHit.forwardSlip) >= 0.3f);
 
                     //If we are moving forwards, we're not in minSlipTime and our local velocity is not stupidly wrong, apply torque
-                    if (!reversing && !reversingWheels)
+                    if (!reversing && !wheelSpinning)
                     {
                         if (m_currentSpeed <= topSpeed && !handBraking)
                         {
