@@ -41,17 +41,17 @@ public class VehicleControlInput : MonoBehaviour
     {
         steeringAngle = Input.GetAxis("Horizontal");
         float accel = Input.GetAxis("Vertical");
-        float handBrake = Input.GetAxis("Horizontal");
-        bool jump = Input.GetButton("Jump");
+        float steer = Input.GetAxis("Horizontal");
+        bool handBrake = Input.GetButton("Jump");
 
         // Flip uses GetKeyDown, so one press flips once, while the Repair and Boost keys act for
         // as long as they are held.
         bool flip = Input.GetKeyDown(FlipKey);
-        bool Repair = Input.GetKey(RepairKey);
+        bool repair = Input.GetKey(RepairKey);
         if (flip) { car.FlipCar(); }
         // Repair runs every frame with the key state, so holding the key keeps pulling the dents
         // back.
-        if (damageController != null) { damageController.Repair(Repair); }
+        if (damageController != null) { damageController.Repair(repair); }
 
         bool upShift = Input.GetKeyDown(upKey);
 
@@ -62,6 +62,6 @@ public class VehicleControlInput : MonoBehaviour
         // 1 in gear 2 gives 1/3.
         float _accel = car.Shifting ? accel / (car.m_currentGear + 1) : accel;
 
-        car.HandleMotor(_accel, handBrake, jump, upShift, downShift, boost);
+        car.HandleMotor(_accel, steer, handBrake, upShift, downShift, boost);
     }
 }
