@@ -21,7 +21,7 @@ public class ArmorSlider : MonoBehaviour {
         if (lerpColors)
         {
             // Ratio 0 gives lowColor and 1 gives fullColor; a maxValue of 0 would divide by zero.
-            fill.color = Color.Lerp(lowColor, fullColor, ((float)armor.value / (float)armor.maxValue));
+            fill.color = Color.Lerp(lowColor, fullColor, (armor.value / armor.maxValue));
         }
     }
 

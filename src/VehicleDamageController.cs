@@ -43,7 +43,7 @@ public class VehicleDamageController : MonoBehaviour
 
         if (engineSmoke)
         {
-            engineSmokeClone = Instantiate(engineSmoke, Vector3.zero, transform.rotation) as GameObject;
+            engineSmokeClone = Instantiate(engineSmoke, Vector3.zero, transform.rotation);
             engineSmokeClone.transform.parent = transform;
             engineSmokeClone.transform.localPosition = Vector3.zero + engineSmokePosition;
             // The smoke clone starts stopped and only plays for a while after a hard hit.
