@@ -121,80 +121,72 @@ public class TerrainInteractionManager : MonoBehaviour {
                 // TerrainBank is a struct, so edits go to this copy and only take effect once it
                 // is written back into the list.
                 TerrainBank bank = TerrainTextures[i];
-                WheelFrictionCurve copy = new WheelFrictionCurve {
+                bank.frontNormalForwardFriction = new WheelFrictionCurve {
                     extremumSlip = TerrainTextures[i].frontForExtremumSlip,
                     extremumValue = TerrainTextures[i].frontForExtremumValue,
                     asymptoteSlip = TerrainTextures[i].frontForAsymptoteSlip,
                     asymptoteValue = TerrainTextures[i].frontForAsymptoteValue,
                     stiffness = TerrainTextures[i].frontForStiffness
                 };
-                bank.frontNormalForwardFriction = copy;
 
 
-                WheelFrictionCurve copy1 = new WheelFrictionCurve {
+                bank.frontNormalSidewaysFriction = new WheelFrictionCurve {
                     extremumSlip = TerrainTextures[i].frontSideExtremumSlip,
                     extremumValue = TerrainTextures[i].frontSideExtremumValue,
                     asymptoteSlip = TerrainTextures[i].frontSideAsymptoteSlip,
                     asymptoteValue = TerrainTextures[i].frontSideAsymptoteValue,
                     stiffness = TerrainTextures[i].frontSideStiffness
                 };
-                bank.frontNormalSidewaysFriction = copy1;
 
-                WheelFrictionCurve copy2 = new WheelFrictionCurve {
+                bank.rearNormalForwardFriction = new WheelFrictionCurve {
                     extremumSlip = TerrainTextures[i].rearForExtremumSlip,
                     extremumValue = TerrainTextures[i].rearForExtremumValue,
                     asymptoteSlip = TerrainTextures[i].rearForAsymptoteSlip,
                     asymptoteValue = TerrainTextures[i].rearForAsymptoteValue,
                     stiffness = TerrainTextures[i].rearForStiffness
                 };
-                bank.rearNormalForwardFriction = copy2;
 
-                WheelFrictionCurve copy3 = new WheelFrictionCurve {
+                bank.rearNormalSidewaysFriction = new WheelFrictionCurve {
                     extremumSlip = TerrainTextures[i].rearSideExtremumSlip,
                     extremumValue = TerrainTextures[i].rearSideExtremumValue,
                     asymptoteSlip = TerrainTextures[i].rearSideAsymptoteSlip,
                     asymptoteValue = TerrainTextures[i].rearSideAsymptoteValue,
                     stiffness = TerrainTextures[i].rearSideStiffness
                 };
-                bank.rearNormalSidewaysFriction = copy3;
 
 
-                WheelFrictionCurve copy4 = new WheelFrictionCurve {
+                bank.frontDriftForwardFriction = new WheelFrictionCurve {
                     extremumSlip = TerrainTextures[i].frontDriftForExtremumSlip,
                     extremumValue = TerrainTextures[i].frontDriftForExtremumValue,
                     asymptoteSlip = TerrainTextures[i].frontDriftForAsymptoteSlip,
                     asymptoteValue = TerrainTextures[i].frontDriftForAsymptoteValue,
                     stiffness = TerrainTextures[i].frontDriftForStiffness
                 };
-                bank.frontDriftForwardFriction = copy4;
 
 
-                WheelFrictionCurve copy5 = new WheelFrictionCurve {
+                bank.frontDriftSidewaysFriction = new WheelFrictionCurve {
                     extremumSlip = TerrainTextures[i].frontDriftSideExtremumSlip,
                     extremumValue = TerrainTextures[i].frontDriftSideExtremumValue,
                     asymptoteSlip = TerrainTextures[i].frontDriftSideAsymptoteSlip,
                     asymptoteValue = TerrainTextures[i].frontDriftSideAsymptoteValue,
                     stiffness = TerrainTextures[i].frontDriftSideStiffness
                 };
-                bank.frontDriftSidewaysFriction = copy5;
 
-                WheelFrictionCurve copy6 = new WheelFrictionCurve {
+                bank.rearDriftForwardFriction = new WheelFrictionCurve {
                     extremumSlip = TerrainTextures[i].rearDriftForExtremumSlip,
                     extremumValue = TerrainTextures[i].rearDriftForExtremumValue,
                     asymptoteSlip = TerrainTextures[i].rearDriftForAsymptoteSlip,
                     asymptoteValue = TerrainTextures[i].rearDriftForAsymptoteValue,
                     stiffness = TerrainTextures[i].rearDriftForStiffness
                 };
-                bank.rearDriftForwardFriction = copy6;
 
-                WheelFrictionCurve copy7 = new WheelFrictionCurve {
+                bank.rearDriftSidewaysFriction = new WheelFrictionCurve {
                     extremumSlip = TerrainTextures[i].rearDriftSideExtremumSlip,
                     extremumValue = TerrainTextures[i].rearDriftSideExtremumValue,
                     asymptoteSlip = TerrainTextures[i].rearDriftSideAsymptoteSlip,
                     asymptoteValue = TerrainTextures[i].rearDriftSideAsymptoteValue,
                     stiffness = TerrainTextures[i].rearDriftSideStiffness
                 };
-                bank.rearDriftSidewaysFriction = copy7;
                 TerrainTextures[i] = bank;
             }
         }
