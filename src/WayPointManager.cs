@@ -206,11 +206,11 @@ public class WayPointManager : MonoBehaviour
         finalLock = true;
         finalPlayedTimes++;
         List<GameObject> objectList = GameObjectComponents.FindAllObjectsInScene();
-        GameObject FinalLap = objectList.Find(a => a.name == "FinalLapText");
-        FinalLap.SetActive(true);
+        GameObject finalLapText = objectList.Find(a => a.name == "FinalLapText");
+        finalLapText.SetActive(true);
         transform.GetComponentInChildren<RandomFinal>().PlayFinalLap();
         yield return new WaitForSeconds(2f);
-        FinalLap.SetActive(false);
+        finalLapText.SetActive(false);
         finalLock = false;
     }
 
@@ -238,13 +238,13 @@ public class WayPointManager : MonoBehaviour
             transform.Find("CarFollow").GetComponent<FinishedCamera>().enabled = true;
             transform.Find("CarFollow").GetComponent<CameraStable>().enabled = false;
 
-            // NEW (Change tag to AI)
+            // Change tag to AI
             transform.tag = "AI";
             List<GameObject> objectList = GameObjectComponents.FindAllObjectsInScene();
             GameObject finishedTextUI = objectList.Find(a => a.name == "FinishedText");
             GameObject finishedUITime = objectList.Find(a => a.name == "FinishTimeInfo");
 
-            // NEW (Set the "FINISHED!" image) and deactivate the vehicle
+            // Set the "FINISHED!" image and deactivate the vehicle
             finishedTextUI.SetActive(true);
 
             // Networked code would need to change player3 and player4 for each separate game object
@@ -252,7 +252,7 @@ public class WayPointManager : MonoBehaviour
             // Node 2 is handed to the AI as its next target after the finish.
             currentNode = 2;
 
-            // NEW (Make vehicle drive forever while finished)
+            // Make vehicle drive forever while finished
             // All as AI right now
             gameObject.AddComponent<CarEngine>();
             CarEngine aiEngine = transform.GetComponent<CarEngine>();
@@ -260,7 +260,7 @@ public class WayPointManager : MonoBehaviour
             aiEngine.path = path;
             aiEngine.splineWayPoint = splineWayPoint;
 
-            // NEW (Deactivate inputmanager but make it AI)
+            // Deactivate inputmanager but make it AI
             transform.GetComponent<InputManager>().AI = true;
             aiEngine.im = transform.GetComponent<InputManager>();
             aiEngine.im.boost = false;
@@ -270,10 +270,9 @@ public class WayPointManager : MonoBehaviour
             aiEngine.enabled = false;
             GetComponent<Rigidbody>().Sleep();
 
-            // NEW (Slow lap timer to sync with engine wait)
+            // Slow lap timer to sync with engine wait
             yield return new WaitForSeconds(1f);            
 
-            // End new part of code
             aiEngine.enabled = true;
             GetComponent<Rigidbody>().WakeUp();
             finishedTextUI.SetActive(false);
@@ -287,7 +286,7 @@ public class WayPointManager : MonoBehaviour
             finishedUITime.GetComponent<Text>().text = "Time: " + finishTime;
             finishedUITime.SetActive(true);
 
-            // NEW (Turn the finished menu in each separate racer model) after waiting
+            // Turn the finished menu in each separate racer model after waiting
             GameObject finishedMenu = objectList.Find(a => a.name == "FinishedMenu");
             try
             {
@@ -357,11 +356,11 @@ public class WayPointManager : MonoBehaviour
     {
         List<GameObject> objectList = GameObjectComponents.FindAllObjectsInScene();
         GameObject controlsMenu = objectList.Find(a => a.name == "ControlsMenu");
-        GameObject ControlsManager = objectList.Find(a => a.name == "ControlsManager");
+        GameObject controlsManager = objectList.Find(a => a.name == "ControlsManager");
         // Deactivate Native Menu that require Input Manager for B and C button navigation
         controlsMenu.GetComponent<ControlVehicleManagement>().activatible = false;
         controlsMenu.SetActive(false);
-        ControlsManager.SetActive(false);
+        controlsManager.SetActive(false);
         GameObject.Find("PauseManager").SetActive(false);
         // Lap and Placement info
         GUIPlace.transform.parent.gameObject.SetActive(false);
@@ -605,11 +604,11 @@ public class WayPointManager : MonoBehaviour
     public string GetTime()
     {
         // Example: a timer of 75.38 gives 01:15.3 (tenths of a second, not milliseconds).
-        float ms = Mathf.FloorToInt(LapManagement.timer * 10) % 10;
+        float tenths = Mathf.FloorToInt(LapManagement.timer * 10) % 10;
 
         string seconds = (Mathf.FloorToInt(LapManagement.timer) % 60) < 10 ? "0" + (Mathf.FloorToInt(LapManagement.timer) % 60) : "" + (Mathf.FloorToInt(LapManagement.timer) % 60);
         string minutes = (Mathf.FloorToInt(LapManagement.timer) / 60) < 10 ? "0" + (Mathf.FloorToInt(LapManagement.timer) / 60) : "" + (Mathf.FloorToInt(LapManagement.timer) / 60);
-        return minutes + ":" + seconds + "." + ms;
+        return minutes + ":" + seconds + "." + tenths;
     }
 
     IEnumerator PlayResults(float seconds)
@@ -731,10 +730,10 @@ public class WayPointManager : MonoBehaviour
                 GetComponent<InputManager>().enabled = false;
             }
             yield return new WaitForSeconds(2.5f);
-            float recoverPlacement = 0;
-            splineWayPoint.spline.FindNearestPointTo(lastPoint, out recoverPlacement);
+            float recoverProgress = 0;
+            splineWayPoint.spline.FindNearestPointTo(lastPoint, out recoverProgress);
             // Adding 0.01 puts the walker just ahead, so the car faces down the track.
-            splineWayPoint.progress = recoverPlacement + .01f;
+            splineWayPoint.progress = recoverProgress + .01f;
             splineWayPoint.transform.position = splineWayPoint.spline.GetPoint(splineWayPoint.progress);
             transform.position = lastPoint;
             Vector3 targetDirection = splineWayPoint.transform.position - transform.position;
