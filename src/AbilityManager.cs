@@ -121,7 +121,7 @@ public class AbilityManager : MonoBehaviour
         else
         {
             // Any child generator with abilityLock set keeps the wrapper from closing.
-            bool checkForAbilityLock = true;
+            bool noAbilityLock = true;
 
             if (wrapperBegPlayed)
             {
@@ -138,7 +138,7 @@ public class AbilityManager : MonoBehaviour
                     child.GetComponent<AbilityGenerator>().active = false;
                     if(child.GetComponent<AbilityGenerator>().abilityLock)
                     {
-                        checkForAbilityLock = false;
+                        noAbilityLock = false;
                     }
                 }
             }
@@ -154,7 +154,7 @@ public class AbilityManager : MonoBehaviour
                 currentAmount = maximum;
             }
 
-            if (wrapperAnimation && wrapperOpen && checkForAbilityLock)
+            if (wrapperAnimation && wrapperOpen && noAbilityLock)
             {
                 if (AnimationSoundLoop && !AnimationSoundLoop.isPlaying)
                 {

@@ -202,8 +202,8 @@ public class EMPEmitter : AbilityGenerator {
     {
         if (shockSpawn == true)
         {
-            GameObject shockiness = Instantiate(this.EMPShock, target.target.transform);
-            ParticleSystem.ShapeModule shapeModule = shockiness.GetComponent<ParticleSystem>().shape;
+            GameObject shock = Instantiate(this.EMPShock, target.target.transform);
+            ParticleSystem.ShapeModule shapeModule = shock.GetComponent<ParticleSystem>().shape;
 
             // The child must be named "Body" and have a MeshFilter, or this line throws.
             Mesh mesh = target.target.transform.Find("Body").GetComponent<MeshFilter>().mesh;
@@ -267,8 +267,8 @@ public class EMPEmitter : AbilityGenerator {
 
     IEnumerator checkEMPContact(float seconds, TargetBank target)
     {
-        GameObject shockiness = Instantiate(this.EMPShock, target.target.transform);
-        ParticleSystem.ShapeModule shapeModule = shockiness.GetComponent<ParticleSystem>().shape;
+        GameObject shock = Instantiate(this.EMPShock, target.target.transform);
+        ParticleSystem.ShapeModule shapeModule = shock.GetComponent<ParticleSystem>().shape;
 
         Mesh mesh = target.target.transform.Find("Body").GetComponent<MeshFilter>().mesh;
         shapeModule.mesh = mesh;

@@ -19,8 +19,8 @@ public class FinishedMenuManagement : MonoBehaviour
         theCam.transform.SetParent(finCam.carParent.transform);
         // Stripping "(Clone)" lets the instance name match the prefab name in globalVehicles.
         string playerCheck = theCam.transform.parent.name.Replace("(Clone)", "");
-        Transform fresh = gv.globalVehicles.Find(delegate (GlobalVehicle.VehicleBank a) { return a.Vehicle.name == playerCheck; }).Vehicle.transform.Find("CarFollow");
-        theCam.transform.SetPositionAndRotation(fresh.position, fresh.rotation);
+        Transform prefabFollow = gv.globalVehicles.Find(delegate (GlobalVehicle.VehicleBank a) { return a.Vehicle.name == playerCheck; }).Vehicle.transform.Find("CarFollow");
+        theCam.transform.SetPositionAndRotation(prefabFollow.position, prefabFollow.rotation);
         // The car the camera follows is turned back into a player-driven car: tagged Player,
         // CarEngine removed, InputManager AI off.
         theCam.transform.parent.tag = "Player";
@@ -30,22 +30,22 @@ public class FinishedMenuManagement : MonoBehaviour
         foreach (WayPointManager racer in lapInfo.finishedRacers)
         {
             string toCheck = racer.gameObject.name.Replace("(Clone)", "");
-            GameObject temp = gv.globalVehicles.Find(delegate (GlobalVehicle.VehicleBank a) { return a.Vehicle.name == toCheck; }).Vehicle;
+            GameObject prefab = gv.globalVehicles.Find(delegate (GlobalVehicle.VehicleBank a) { return a.Vehicle.name == toCheck; }).Vehicle;
             // The racer's tag is copied onto the matching prefab from globalVehicles, so it spawns
             // in the same role after the reload.
-            temp.tag = racer.gameObject.tag;
+            prefab.tag = racer.gameObject.tag;
             if (racer.gameObject.tag == "Player")
             {
                 // From the finished racers, the player is added only while its list is still
                 // empty, and every AI is added. Every racer still in lapInfo.racers is added.
                 if (gv.restartVehiclesPlayer.Count == 0)
                 {
-                    gv.restartVehiclesPlayer.Add(temp);
+                    gv.restartVehiclesPlayer.Add(prefab);
                 }
             }
             else
             {
-                gv.restartVehiclesAI.Add(temp);
+                gv.restartVehiclesAI.Add(prefab);
             }
         }
         if (lapInfo.racers.Count > 0)
@@ -53,15 +53,15 @@ public class FinishedMenuManagement : MonoBehaviour
             foreach (WayPointManager racer in lapInfo.racers)
             {
                 string toCheck = racer.gameObject.name.Replace("(Clone)", "");
-                GameObject temp = gv.globalVehicles.Find(delegate (GlobalVehicle.VehicleBank a) { return a.Vehicle.name == toCheck; }).Vehicle;
-                temp.tag = racer.gameObject.tag;
+                GameObject prefab = gv.globalVehicles.Find(delegate (GlobalVehicle.VehicleBank a) { return a.Vehicle.name == toCheck; }).Vehicle;
+                prefab.tag = racer.gameObject.tag;
                 if (racer.gameObject.tag == "Player")
                 {
-                    gv.restartVehiclesPlayer.Add(temp);
+                    gv.restartVehiclesPlayer.Add(prefab);
                 }
                 else
                 {
-                    gv.restartVehiclesAI.Add(temp);
+                    gv.restartVehiclesAI.Add(prefab);
                 }
             }
         }
