@@ -465,14 +465,13 @@ public class CarController : MonoBehaviour
     {
         foreach (WheelCollider steer in steeringWheels)
         {
-            Component currWheelObj = steer;
             // Lerping by deltaTime moves only a fraction of the gap each frame, so the angle eases
             // toward the target without reaching it at once.
-            float currSteerAnlge = Mathf.Lerp(currWheelObj.GetComponent<WheelCollider>().steerAngle, targetSteer, Time.deltaTime);
-            currWheelObj.GetComponent<WheelCollider>().steerAngle = currSteerAnlge;
+            float currSteerAngle = Mathf.Lerp(steer.GetComponent<WheelCollider>().steerAngle, targetSteer, Time.deltaTime);
+            steer.GetComponent<WheelCollider>().steerAngle = currSteerAngle;
             // Mesh yaw follows raw steer input with a -90 degree offset, not the lerped collider
             // angle.
-            currWheelObj.transform.localEulerAngles = new Vector3(0f, (im.steer * maxTurn) -90 , 0f);
+            steer.transform.localEulerAngles = new Vector3(0f, (im.steer * maxTurn) -90 , 0f);
         }
     }
 
@@ -671,21 +670,21 @@ public class CarController : MonoBehaviour
             gearMaxSpeed = gearRatio[gearNum];
         }
 
-        float speedDifference = 0;
+        float enginePitch = 0;
 
         // Above topSpeed the pitch is pinned at 2, the top of the normal 1..2 range.
         if(currSpeed > topSpeed)
         {
-            speedDifference = 2;
+            enginePitch = 2;
         }
         else
         {
             // Maps speed within the current gear band to a pitch from 1 to 2. With gearRatio {20,
             // 40, 60} and currSpeed 30, the band is 20..40 and pitch is (30 - 20) / 20 + 1 = 1.5.
-            speedDifference = (currSpeed - gearMinSpeed) / (gearMaxSpeed - gearMinSpeed) + 1;
+            enginePitch = (currSpeed - gearMinSpeed) / (gearMaxSpeed - gearMinSpeed) + 1;
         }
 
-        Engine.pitch = speedDifference;
+        Engine.pitch = enginePitch;
     }
 
     void Boost()
