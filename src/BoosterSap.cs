@@ -231,13 +231,13 @@ public class BoosterSap :  AbilityGenerator {
             {
                 ParticleSystem.Particle particle = lightningParticles[i];
 
-                MeshCollider[] names = target.GetComponentsInChildren<MeshCollider>();
+                MeshCollider[] parts = target.GetComponentsInChildren<MeshCollider>();
         
                 // Each particle aims at a randomly chosen mesh collider on the target, which makes
                 // the arc jitter across the body.
-                Transform randOff = names[Random.Range(0,names.Length)].transform;
+                Transform randomPart = parts[Random.Range(0,parts.Length)].transform;
 
-                Vector3 particleTarget = lightningBolt.transform.InverseTransformPoint(randOff.position) + targetOffset;
+                Vector3 particleTarget = lightningBolt.transform.InverseTransformPoint(randomPart.position) + targetOffset;
                 // The first half of the particles jump to the target point and the rest snap back
                 // to the emitter origin, so the bolt runs from the generator to the target.
                 if (i <= lightningParticles.Length / 2)
